@@ -61,12 +61,12 @@ namespace SeleneToolNET
 
         public static void XsiCamera(int MoveX, int MoveY)
         {
-            Module1.ahu(MoveX, MoveY);
+            Module1.CameraDragPanFirst(MoveX, MoveY);
         }
 
         public static void MayaCamera(int MoveX, int MoveY)
         {
-            Module1.ahv(MoveX, MoveY);
+            Module1.CameraDragRotateFirst(MoveX, MoveY);
         }
 
         public static void SaveTexture(string FileName, UInt64 hTex)
@@ -75,7 +75,7 @@ namespace SeleneToolNET
 
             try
             {
-                Module1.aib((sbyte*)ptr.ToPointer(), hTex);
+                Module1.SaveTexture((sbyte*)ptr.ToPointer(), hTex);
             }
             finally
             {
@@ -171,22 +171,22 @@ namespace SeleneToolNET
 
         public static bool IsPressMouseM()
         {
-            return Module1.aiy();
+            return Module1.IsMiddleOrBothButtonsDown();
         }
 
         public static bool IsPressShift()
         {
-            return Module1.aiz();
+            return Module1.IsShiftDown();
         }
 
         public static bool IsPressAlt()
         {
-            return Module1.aja();
+            return Module1.IsAltDown();
         }
 
         public static bool IsPressCtrl()
         {
-            return Module1.ajb();
+            return Module1.IsControlDown();
         }
     }
 }

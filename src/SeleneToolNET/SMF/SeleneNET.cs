@@ -87,7 +87,7 @@ namespace SeleneToolNET.SMF
 
             try
             {
-                Module1.yu(hModel, (sbyte*)ptr.ToPointer());
+                Module1.SmfModel_UseFile(hModel, (sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -122,7 +122,7 @@ namespace SeleneToolNET.SMF
         {
             if(hModel != 0 && hCollision != 0)
             {
-                Module1.apt((CModel*)hModel, (int)hCollision);
+                Module1.SmfModel_SetCollision(hModel, hCollision);
             }
         }
 
@@ -130,7 +130,7 @@ namespace SeleneToolNET.SMF
         {
             if(hModel != 0)
             {
-                Module1.apc((CModel*)hModel, Mode);
+                Module1.SmfModel_Render((CModel*)hModel, Mode);
             }
         }
 
@@ -185,7 +185,7 @@ namespace SeleneToolNET.SMF
         /// </summary>
         public static UInt64 GetHandle(UInt64 hModel, int No)
         {
-            return (UInt64)Module1.ze(hModel, No);
+            return (UInt64)Module1.SmfModel_GetFrame((CModel*)hModel, (uint)No);
         }
 
         public static void SetName(UInt64 hFrame, string Name)
@@ -194,7 +194,7 @@ namespace SeleneToolNET.SMF
 
             try
             {
-                Module1.zi(hFrame, (sbyte*)ptr.ToPointer());
+                Module1.SmfFrame_SetName(hFrame, (sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -338,7 +338,7 @@ namespace SeleneToolNET.SMF
 
             try
             {
-                Module1.zx(hMesh, (sbyte*)ptr.ToPointer());
+                Module1.SmfMesh_SetName(hMesh, (sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -352,7 +352,7 @@ namespace SeleneToolNET.SMF
         /// </summary>
         public static UInt64 GetMaterialHandle(UInt64 hMesh, int No)
         {
-            return (UInt64)Module1.zz(hMesh, No);
+            return (UInt64)Module1.SmfMesh_GetMaterial((CMesh*)hMesh, (uint)No);
         }
 
         public static void FaceFlip(UInt64 hMesh)
@@ -469,7 +469,7 @@ namespace SeleneToolNET.SMF
 
             try
             {
-                Module1.aar(hMaterial, (sbyte*)ptr.ToPointer());
+                Module1.SmfMaterial_SetName(hMaterial, (sbyte*)ptr.ToPointer());
             }
             finally
             {

@@ -79,7 +79,7 @@ namespace SeleneToolNET.STM
 
             try
             {
-                Module1.acy(hModel, (sbyte*)ptr.ToPointer());
+                Module1.StmModel_UseFile(hModel, (sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -113,7 +113,7 @@ namespace SeleneToolNET.STM
         {
             if(hModel != 0 && hCollision != 0)
             {
-                Module1.awt((CModel*)hModel, (int)hCollision);
+                Module1.StmModel_SetCollision(hModel, hCollision);
             }
         }
 
@@ -121,7 +121,7 @@ namespace SeleneToolNET.STM
         {
             if(hModel != 0)
             {
-                Module1.avq((CModel*)hModel, Mode);
+                Module1.StmModel_Render((CModel*)hModel, Mode);
             }
         }
     }
@@ -162,7 +162,7 @@ namespace SeleneToolNET.STM
 
             try
             {
-                Module1.ads(hMaterial, (sbyte*)ptr.ToPointer());
+                Module1.StmMaterial_SetName(hMaterial, (sbyte*)ptr.ToPointer());
             }
             finally
             {
