@@ -140,4 +140,23 @@ internal unsafe partial class Module1
             *(int*)((nint)_this + 4) = -1;
         }
     }
+
+    /// <summary>
+    /// Puts a texture file into a material slot: the name into pName (char[260]), the slot's old
+    /// texture released, the new one (a cube map when IsCube) loaded into *pSlot; false, with an
+    /// empty slot, when the file cannot be read.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool Texture_LoadSlot(int* pSlot, sbyte* pName, sbyte* pFileName, [MarshalAs(UnmanagedType.U1)] bool IsCube)
+    {
+        strcpy_s(pName, 260u, pFileName);
+        IDirect3DBaseTexture9_Release((IDirect3DBaseTexture9*)*pSlot);
+        *pSlot = 0;
+        void* tex = null;
+        int hr = IsCube
+            ? D3DXCreateCubeTextureFromFileExA(ji, pFileName, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DCubeTexture9**)&tex)
+            : D3DXCreateTextureFromFileExA(ji, pFileName, 0u, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DTexture9**)&tex);
+        *pSlot = (int)tex;
+        return hr == D3D_OK;
+    }
 }
