@@ -112,6 +112,17 @@ internal unsafe partial class Module1
         return _this;
     }
 
+    /// <summary>Makes _this hold a copy of pSrc's attributes, faces and vertices.</summary>
+    internal static void CCollision_Copy(SeleneTool.CCollision* _this, SeleneTool.CCollision* pSrc)
+    {
+        CCollision_CreateAttributeList(_this, CCollision_GetAttributeCount(pSrc));
+        CCollision_CreateFaceList(_this, CCollision_GetFaceCount(pSrc));
+        CCollision_CreateVertexList(_this, CCollision_GetVertexCount(pSrc));
+        Buffer.MemoryCopy((void*)*(int*)((nint)pSrc + 292), (void*)*(int*)((nint)_this + 292), CCollision_GetAttributeCount(pSrc) * 12u, CCollision_GetAttributeCount(pSrc) * 12u);
+        Buffer.MemoryCopy((void*)*(int*)((nint)pSrc + 296), (void*)*(int*)((nint)_this + 296), CCollision_GetFaceCount(pSrc) * 32u, CCollision_GetFaceCount(pSrc) * 32u);
+        Buffer.MemoryCopy((void*)*(int*)((nint)pSrc + 300), (void*)*(int*)((nint)_this + 300), CCollision_GetVertexCount(pSrc) * 28u, CCollision_GetVertexCount(pSrc) * 28u);
+    }
+
     /// <summary>Opens a file for reading, or creates it for writing; false when that fails.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CFile_Open(CFile* _this, sbyte* pFileName, [MarshalAs(UnmanagedType.U1)] bool IsWrite)
