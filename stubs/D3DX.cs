@@ -14,7 +14,7 @@ internal unsafe partial class Module1
     /// <summary>Writes the texture's first face as a TGA, rows from the top; D3DERR_INVALIDCALL for other formats or an unwritable file.</summary>
     public static int D3DXSaveTextureToFileA(sbyte* p0, _D3DXIMAGE_FILEFORMAT p1, IDirect3DBaseTexture9* p2, tagPALETTEENTRY* p3)
     {
-        if (p1 != _D3DXIMAGE_FILEFORMAT.D3DXIFF_TGA || p2 == null)
+        if (p1 != _D3DXIMAGE_FILEFORMAT.D3DXIFF_TGA)
         {
             return D3DERR_INVALIDCALL;
         }
