@@ -28,3 +28,6 @@ foreach (var (name, keys) in new[] { ("left", new[] { 1 }), ("left+right", new[]
     Console.WriteLine($"{name,-11} L={Utility.IsPressMouseL()} R={Utility.IsPressMouseR()} M={Utility.IsPressMouseM()} Shift={Utility.IsPressShift()} Alt={Utility.IsPressAlt()} Ctrl={Utility.IsPressCtrl()}");
 }
 Stubs.Win32.ReleaseAllKeys();
+
+string Arg(int i) => args.Length > i ? args[i] : null;
+RendererExample.Run(Arg(1));
