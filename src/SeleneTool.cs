@@ -130,10 +130,27 @@ namespace SeleneTool.SMF
 
 namespace SeleneTool.STM
 {
+    /// <summary>
+    /// +16/+20/+24 area counts, +28 octree node count, lists (+4 head, +12 count): +48 meshes, +64
+    /// frames, +80 extra frames, +96 materials, +112 collisions; +144 selected mesh, +168/+176 ints,
+    /// +192 scale, +208 selected collision attribute (-1 none).
+    /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 212)] internal struct CModel { }
+    /// <summary>+296 eight child frame indices ((x*2+y)*2+z), +328 an int, +332 box.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 512)] internal struct CFrame { }
+    /// <summary>
+    /// Vertex streams +292 V_BC (24 bytes a vertex: position, colour, texture coordinates), +296 V_N
+    /// (normal, 12), +300 V_B (tangent, 12), +304 V_GV (second texture coordinates, 8); +308/+309
+    /// V_GV/V_B flags, +312 vertex count, +316 face count, +320 indices (three a face), +324 index
+    /// size (2 or 4), +328 list of CRenderData, +344 box.
+    /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 508)] internal struct CMesh { }
-    [StructLayout(LayoutKind.Sequential, Size = 392)] internal struct CMaterial { }
+    /// <summary>
+    /// +292 four textures (diffuse, specular, normal, cube environment), +368 param, +372 value,
+    /// +376..+379 and +386 options, +384 has-param, +392 the four maps' file names char[260].
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 1432)] internal struct CMaterial { }
+    /// <summary>A drawn part of a mesh: +292 material index, +296 first vertex, +300 vertex count, +304 first face, +308 face count.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 312)] internal struct CRenderData { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CLoaderBase { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CLoaderFromSTM { }
