@@ -13,9 +13,9 @@ internal unsafe partial class Module1
     const uint STM_MAGIC = 0x004D5453, STM_MODL = 0x4D4F444C, STM_FRAM = 0x4652414D, STM_XFRM = 0x5846524D, STM_MESH = 0x4D455348, STM_MTRL = 0x4D54524C, STM_COLL = 0x434F4C4C;
     const uint STM_NAME = 0x4E414D45, STM_OPTA = 0x4F505441, STM_OPTB = 0x4F505442, STM_OPTC = 0x4F505443, STM_OPTD = 0x4F505444, STM_OPTE = 0x4F505445, STM_VALU = 0x56414C55, STM_PARM = 0x5041524D, STM_MAP0 = 0x4D415030;
     const uint STM_IDX4 = 0x49445834, STM_IDX2 = 0x49445832, STM_OBB = 0x004F4242, STM_REND = 0x52454E44, STM_C_AT = 0x435F4154, STM_C_FC = 0x435F4643, STM_C_VX = 0x435F5658;
-    /// <summary>Vertex streams V_BC V_N V_B V_GV: their ids, the mesh offsets of their pointers, their strides.</summary>
-    static readonly uint[] StmMesh_StreamIds = { 0x565F4243, 0x00565F4E, 0x00565F42, 0x565F4756 };
-    static readonly int[] StmMesh_StreamStrides = { 24, 12, 12, 8 };
+    /// <summary>Vertex streams V_PC V_N V_B V_UV (pointers at mesh +292 +296 +300 +304): their ids and strides.</summary>
+    static readonly uint[] StmMesh_StreamIds = { 0x565F5043, 0x00565F4E, 0x00565F42, 0x565F5556 };
+    static readonly int[] StmMesh_StreamStrides = { 16, 12, 12, 8 };
     /// <summary>The material option bytes that OPTA..OPTE set (ReadMaterialOptionA..E).</summary>
     static readonly int[] StmMaterial_Options = { 386, 378, 377, 379, 376 };
 
@@ -310,17 +310,20 @@ internal unsafe partial class Module1
         {
             return;
         }
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_DIFFUSE | D3DFVF_TEX1);
+        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
         for (byte* m = (byte*)*(int*)((nint)_this + 52); m != null; m = (byte*)*(int*)(m + 8))
         {
-            for (byte* r = (byte*)*(int*)(m + 332); r != null; r = (byte*)*(int*)(r + 8))
+            fixed (byte* v = StmMesh_Vertices(m))
             {
-                byte* mtrl = (byte*)adq((ulong)_this, *(int*)(r + 292));
-                for (uint s = 0; s < 4; s++)
+                for (byte* r = (byte*)*(int*)(m + 332); r != null; r = (byte*)*(int*)(r + 8))
                 {
-                    IDirect3DDevice9_SetTexture(ji, s, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292 + s * 4));
+                    byte* mtrl = (byte*)adq((ulong)_this, *(int*)(r + 292));
+                    for (uint s = 0; s < 4; s++)
+                    {
+                        IDirect3DDevice9_SetTexture(ji, s, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292 + s * 4));
+                    }
+                    StmMesh_Draw(m, v, *(uint*)(r + 296), *(uint*)(r + 300), *(uint*)(r + 304), *(uint*)(r + 308));
                 }
-                StmMesh_Draw(m, *(uint*)(r + 296), *(uint*)(r + 300), *(uint*)(r + 304), *(uint*)(r + 308));
             }
         }
     }
@@ -334,23 +337,51 @@ internal unsafe partial class Module1
         }
         IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_WIREFRAME);
         IDirect3DDevice9_SetTexture(ji, 0, null);
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_DIFFUSE | D3DFVF_TEX1);
+        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
         for (byte* m = (byte*)*(int*)((nint)_this + 52); m != null; m = (byte*)*(int*)(m + 8))
         {
-            StmMesh_Draw(m, 0, *(uint*)(m + 312), 0, *(uint*)(m + 316));
+            fixed (byte* v = StmMesh_Vertices(m))
+            {
+                StmMesh_Draw(m, v, 0, *(uint*)(m + 312), 0, *(uint*)(m + 316));
+            }
         }
         IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_SOLID);
     }
 
-    /// <summary>Draws faces of a mesh's V_BC stream; a part outside the mesh's vertices or faces is skipped.</summary>
-    static void StmMesh_Draw(byte* pMesh, uint FirstVertex, uint VertexCount, uint FirstFace, uint FaceCount)
+    /// <summary>The mesh's vertices for drawing, 36 bytes each (XYZ NORMAL DIFFUSE TEX1): V_PC, V_N and V_UV, zeros for a missing stream.</summary>
+    static byte[] StmMesh_Vertices(byte* pMesh)
+    {
+        uint count = *(uint*)(pMesh + 312);
+        byte* pc = (byte*)*(int*)(pMesh + 292), n = (byte*)*(int*)(pMesh + 296), uv = (byte*)*(int*)(pMesh + 304);
+        var vertices = new byte[count * 36];
+        fixed (byte* v = vertices)
+        {
+            for (uint i = 0; i < count; i++)
+            {
+                Buffer.MemoryCopy(pc + i * 16, v + i * 36, 12, 12);
+                *(uint*)(v + i * 36 + 24) = *(uint*)(pc + i * 16 + 12);
+                if (n != null)
+                {
+                    Buffer.MemoryCopy(n + i * 12, v + i * 36 + 12, 12, 12);
+                }
+                if (uv != null)
+                {
+                    Buffer.MemoryCopy(uv + i * 8, v + i * 36 + 28, 8, 8);
+                }
+            }
+        }
+        return vertices;
+    }
+
+    /// <summary>Draws faces of a mesh over its drawing vertices; a part outside the mesh's vertices or faces is skipped.</summary>
+    static void StmMesh_Draw(byte* pMesh, byte* pVertices, uint FirstVertex, uint VertexCount, uint FirstFace, uint FaceCount)
     {
         uint isz = *(uint*)(pMesh + 324);
-        if (FaceCount == 0 || FirstFace + FaceCount > *(uint*)(pMesh + 316) || FirstVertex + VertexCount > *(uint*)(pMesh + 312))
+        if (FaceCount == 0 || VertexCount == 0 || FirstFace + FaceCount > *(uint*)(pMesh + 316) || FirstVertex + VertexCount > *(uint*)(pMesh + 312))
         {
             return;
         }
-        IDirect3DDevice9_DrawIndexedPrimitiveUP(ji, D3DPT_TRIANGLELIST, FirstVertex, VertexCount, FaceCount, (byte*)*(int*)(pMesh + 320) + FirstFace * 3 * isz, isz == 2 ? D3DFMT_INDEX16 : D3DFMT_INDEX32, (void*)*(int*)(pMesh + 292), 24);
+        IDirect3DDevice9_DrawIndexedPrimitiveUP(ji, D3DPT_TRIANGLELIST, FirstVertex, VertexCount, FaceCount, (byte*)*(int*)(pMesh + 320) + FirstFace * 3 * isz, isz == 2 ? D3DFMT_INDEX16 : D3DFMT_INDEX32, pVertices, 36);
     }
 
     /// <summary>The model's mesh No, 0 past the end.</summary>
@@ -466,8 +497,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// A vertex stream into the mesh: Count (vertex count) times Stride bytes, from V_BC's count.
-    /// A stream read before V_BC, or a second copy of one, is ignored.
+    /// A vertex stream into the mesh: the vertex count (set by V_PC) times Stride bytes.
+    /// A stream read before V_PC, or a second copy of one, is ignored.
     /// </summary>
     static void StmMesh_ReadStream(SeleneTool.STM.CMesh* _this, int Stream, byte* pData, uint Size)
     {
@@ -509,12 +540,12 @@ internal unsafe partial class Module1
     {
         StmMesh_ReadStream(pMesh, 2, pData, Size);
     }
-    /// <summary>V_BC: sets the vertex count that the other streams follow.</summary>
+    /// <summary>V_PC: sets the vertex count that the other streams follow.</summary>
     internal static void atm(SeleneTool.STM.CLoaderFromSTM* _this, byte* pData, uint Size, SeleneTool.STM.CMesh* pMesh)
     {
         if (*(int*)((nint)pMesh + 292) == 0)
         {
-            *(uint*)((nint)pMesh + 312) = Size / 24;
+            *(uint*)((nint)pMesh + 312) = Size / 16;
             StmMesh_ReadStream(pMesh, 0, pData, Size);
         }
     }

@@ -139,9 +139,8 @@ namespace SeleneTool.STM
     /// <summary>+296 eight child frame indices ((x*2+y)*2+z), +328 an int, +332 box.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 512)] internal struct CFrame { }
     /// <summary>
-    /// Vertex streams +292 V_BC (24 bytes a vertex: position, colour, texture coordinates), +296 V_N
-    /// (normal, 12), +300 V_B (tangent, 12), +304 V_GV (second texture coordinates, 8); +308/+309
-    /// V_GV/V_B flags, +312 vertex count, +316 face count, +320 indices (three a face), +324 index
+    /// Vertex streams +292 V_PC (16 bytes a vertex: position, colour), +296 V_N (normal, 12), +300
+    /// V_B (tangent, 12), +304 V_UV (texture coordinates, 8); +308/+309 V_UV/V_B flags, +312 vertex count, +316 face count, +320 indices (three a face), +324 index
     /// size (2 or 4), +328 list of CRenderData, +344 box.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 508)] internal struct CMesh { }
