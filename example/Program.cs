@@ -31,3 +31,4 @@ Stubs.Win32.ReleaseAllKeys();
 
 string Arg(int i) => args.Length > i ? args[i] : null;
 RendererExample.Run(Arg(1));
+StmExample.Run(Arg(2));
