@@ -186,10 +186,11 @@ internal unsafe partial class Module1
 
     internal static void apt(SeleneTool.SMF.CModel* _this, SeleneTool.CCollision* pCollision)
     {
-        int mesh = *(int*)((nint)_this + 56);
-        if (mesh != 0)
+        var mesh = (SeleneTool.SMF.CMesh*)*(int*)((nint)_this + 56);
+        // CCollision_Copy frees the target's lists first, so a collision is not copied onto itself.
+        if (mesh != null && SmfMesh_GetCollision(mesh) != pCollision)
         {
-            CCollision_Copy(SmfMesh_GetCollision((SeleneTool.SMF.CMesh*)mesh), pCollision);
+            CCollision_Copy(SmfMesh_GetCollision(mesh), pCollision);
         }
     }
 
