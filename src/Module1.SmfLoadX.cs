@@ -94,6 +94,7 @@ internal unsafe partial class Module1
         int index = *(int*)(model + 28);
         List_Add(model + 16, frame);
         *(int*)(frame + 356) = Parent;
+        akf((SObbData*)(frame + 368));
         D3DXMATRIX* local = (D3DXMATRIX*)(frame + 292);
         *local = Smf_Identity();
         XFileData t = o.Child("FrameTransformMatrix");

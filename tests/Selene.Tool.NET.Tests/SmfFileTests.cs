@@ -92,6 +92,62 @@ AnimationSet Walk {
             Model.Release(m);
         }
 
+        static byte[] B(ulong h, int off, int n) => new Span<byte>((void*)(h + (ulong)off), n).ToArray();
+
+        [Fact]
+        public void SmfRoundTripGivesEqualBytesAndTheSameModel()
+        {
+            string s1 = Path.Combine(dir, "a.smf"), s2 = Path.Combine(dir, "b.smf");
+            ulong a = Model.LoadFromX(Path.Combine(dir, "m.x"), true);
+            Model.SaveToSMF(a, s1);
+            ulong b = Model.LoadFromSMF(s1);
+            Assert.NotEqual(0ul, b);
+            Model.SaveToSMF(b, s2);
+            Assert.Equal(File.ReadAllBytes(s1), File.ReadAllBytes(s2));
+
+            void Same(ulong x, ulong y, int off, int n) => Assert.Equal(B(x, off, n), B(y, off, n));
+            void SameAt(ulong x, ulong y, int field, int n) => Same((ulong)I(x, field), (ulong)I(y, field), 0, n);
+            Assert.Equal(0ul, Frame.GetHandle(b, 2));
+            Same(Frame.GetHandle(a, 0), Frame.GetHandle(b, 0), 32, 500);
+            Same(Frame.GetHandle(a, 1), Frame.GetHandle(b, 1), 32, 500);
+            ulong ma = Mesh.GetHandle(a, 0), mb = Mesh.GetHandle(b, 0);
+            Assert.Equal(0ul, Mesh.GetHandle(b, 1));
+            Same(ma, mb, 32, 260);
+            Same(ma, mb, 304, 5768 - 304);
+            SameAt(ma, mb, 6084, 5 * 52);
+            SameAt(ma, mb, 6088, 36);
+            SameAt(ma, mb, 6092, 12);
+            Same(ma + 5768, mb + 5768, 304, 12);
+            SameAt(ma + 5768, mb + 5768, 292, 2 * 12);
+            SameAt(ma + 5768, mb + 5768, 296, 3 * 32);
+            SameAt(ma + 5768, mb + 5768, 300, 5 * 28);
+            for (int k = 0; k < 2; k++)
+            {
+                ulong ta = Mesh.GetMaterialHandle(ma, k), tb = Mesh.GetMaterialHandle(mb, k);
+                Same(ta, tb, 32, 260);
+                Same(ta, tb, 312, 1704 - 312);
+                Assert.Equal(I(ta, 292) != 0, I(tb, 292) != 0);
+            }
+            ulong sa = (ulong)I(a, 68), sb = (ulong)I(b, 68), aa = (ulong)I(sa, 296), ab = (ulong)I(sb, 296);
+            Same(sa, sb, 32, 260);
+            Same(sa, sb, 304, 8);
+            Same(aa, ab, 32, 276);
+            SameAt(aa, ab, 312, 40);
+            SameAt(aa, ab, 316, 16);
+            Assert.Equal(Model.GetSize(a), Model.GetSize(b));
+            Assert.Contains(log, l => l.StartsWith("saved 2 frames, 1 meshes, 1 animation sets"));
+            Model.Release(a);
+            Model.Release(b);
+
+            byte[] bytes = File.ReadAllBytes(s1);
+            File.WriteAllBytes(s2, bytes[..^3]);
+            Assert.Equal(0ul, Model.LoadFromSMF(s2));
+            Assert.Equal("error: truncated chunk", log[^1]);
+            File.WriteAllText(s2, "xof 0303txt 0032");
+            Assert.Equal(0ul, Model.LoadFromSMF(s2));
+            Assert.Equal($"error: {s2} is not an .smf file", log[^1]);
+        }
+
         [Theory]
         [InlineData("nothing.x", null, "cannot open")]
         [InlineData("bin.x", "xof 0303bin 0032 xx", "only text .x files")]
