@@ -29,7 +29,7 @@ public static unsafe class SmfEditExample
         Mesh.SetName(mesh, "EditedMesh");
         Mesh.MoveYOBB(mesh, -0.5f);
         Mesh.ScaleZOBB(mesh, 0.1f);
-        Mesh.RotateXOBB(mesh, 0.3f);
+        Mesh.RotateYOBB(mesh, 0.3f);
         Console.WriteLine($"mesh {new string((sbyte*)(mesh + 32))} moved and turned: {Box(mesh + 5604)}");
         Mesh.AxisFitOBB(mesh);
         Console.WriteLine($"mesh box fitted: {Box(mesh + 5604)}");
