@@ -213,7 +213,7 @@ internal unsafe partial class Module1
     /// Draws every mesh's triangles grouped by material: one indexed draw per material that has
     /// faces, with its diffuse texture at stage 0 and its diffuse colour as the texture factor, so
     /// that a material is one state change and one draw however its faces lie in the index data.
-    /// Faces whose material index names no material are not drawn.
+    /// A mesh without materials is drawn once, untextured and white.
     /// </summary>
     static void SmfModel_DrawMeshes(SeleneTool.SMF.CModel* _this)
     {
@@ -228,9 +228,9 @@ internal unsafe partial class Module1
             uint* idx = (uint*)*(int*)(mesh + 6088);
             uint* mtrlOf = (uint*)*(int*)(mesh + 6092);
             uint[] group = new uint[faces * 3];
-            uint m = 0;
-            for (byte* mtrl = (byte*)*(int*)(mesh + 296); mtrl != null; mtrl = (byte*)*(int*)(mtrl + 8), m++)
+            for (uint m = 0; m < Math.Max(*(uint*)(mesh + 304), 1u); m++)
             {
+                byte* mtrl = (byte*)SmfMesh_GetMaterial((SeleneTool.SMF.CMesh*)mesh, m);
                 int count = 0;
                 for (int f = 0; f < faces; f++)
                 {
@@ -246,13 +246,12 @@ internal unsafe partial class Module1
                 {
                     continue;
                 }
-                float* rgba = (float*)(mtrl + 1612);
-                uint argb = 0;
-                for (int k = 0; k < 4; k++)
+                uint argb = 0xFFFFFFFFu;
+                for (int k = 0; mtrl != null && k < 4; k++)
                 {
-                    argb |= (uint)(Math.Clamp(rgba[(k + 3) % 4], 0f, 1f) * 255f + 0.5f) << (24 - k * 8);
+                    argb = argb << 8 | (uint)(Math.Clamp(((float*)(mtrl + 1612))[(k + 3) % 4], 0f, 1f) * 255f + 0.5f);
                 }
-                IDirect3DDevice9_SetTexture(ji, 0u, (IDirect3DBaseTexture9*)*(int*)(mtrl + 292));
+                IDirect3DDevice9_SetTexture(ji, 0u, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292));
                 IDirect3DDevice9_SetRenderState(ji, D3DRS_TEXTUREFACTOR, argb);
                 fixed (uint* g = group)
                 {
