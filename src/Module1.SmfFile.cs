@@ -220,7 +220,18 @@ internal unsafe partial class Module1
 
     /// <summary>A chunk id as MSVC writes 'IDX4': the first character in the high byte.</summary>
     static uint Smf_Id(string Id) => (uint)(Id[0] << 24 | Id[1] << 16 | Id[2] << 8 | Id[3]);
-    static string Smf_IdName(uint Id) => new string(new[] { (char)(Id >> 24), (char)(Id >> 16 & 255), (char)(Id >> 8 & 255), (char)(Id & 255) });
+
+    /// <summary>
+    /// The chunks of an object's fields: Size bytes at Offset when Count is -1, else an array of
+    /// Size-byte records whose pointer is at Offset and whose count is at Count. SaveToSMF writes
+    /// them in this order after the object's NAME; LoadFromSMF takes them in any order.
+    /// </summary>
+    static readonly (string Id, int Offset, int Count, uint Size)[] s_SmfFrame = { ("MATX", 292, -1, 64), ("PARE", 356, -1, 4), ("OBB ", 368, -1, 60), ("OBBF", 364, -1, 1) },
+        s_SmfMesh = { ("VERT", 6084, 5596, 52), ("FACE", 6088, 5600, 12), ("MOPT", 5593, -1, 1), ("OBB ", 5604, -1, 60) },
+        s_SmfMaterial = { ("COLR", 1612, -1, 60), ("VALU", 1696, -1, 8) },
+        s_SmfCollision = { ("C_AT", 292, 304, 12), ("C_FC", 296, 308, 32), ("C_VX", 300, 312, 28) },
+        s_SmfSet = { ("TIME", 308, -1, 4) },
+        s_SmfAnimation = { ("KSCL", 308, 296, 16), ("KROT", 312, 300, 20), ("KPOS", 316, 304, 16) };
 
     static void SmfSave_Chunk(CFile* f, string Id, void* pData, uint Size)
     {
@@ -229,14 +240,18 @@ internal unsafe partial class Module1
         CFile_Write(f, pData, Size);
     }
 
-    /// <summary>Starts a chunk that holds chunks, first the object's NAME (when there is an object); SmfSave_End writes its size.</summary>
-    static uint SmfSave_Begin(CFile* f, string Id, byte* pObject)
+    /// <summary>Starts a chunk of chunks: the object's NAME (when Named), then its Fields; SmfSave_End writes its size.</summary>
+    static uint SmfSave_Begin(CFile* f, string Id, byte* pObject, (string Id, int Offset, int Count, uint Size)[] Fields, bool Named = true)
     {
         uint at = CFile_SeekFromCurrent(f, 0);
         SmfSave_Chunk(f, Id, null, 0u);
-        if (pObject != null)
+        if (Named)
         {
             SmfSave_Chunk(f, "NAME", pObject + 32, (uint)new ReadOnlySpan<byte>(pObject + 32, 260).IndexOf((byte)0));
+        }
+        foreach (var (id, offset, count, size) in Fields)
+        {
+            SmfSave_Chunk(f, id, count < 0 ? pObject + offset : (void*)*(int*)(pObject + offset), count < 0 ? size : *(uint*)(pObject + count) * size);
         }
         return at;
     }
@@ -266,28 +281,17 @@ internal unsafe partial class Module1
         int done = 0, total = *(int*)(model + 28) + *(int*)(model + 44) + *(int*)(model + 76);
         for (byte* fr = Smf_Head(model + 16); fr != null; fr = Smf_Next(fr), Smf.Progress(++done, total))
         {
-            uint at = SmfSave_Begin(&f, "FRAM", fr);
-            SmfSave_Chunk(&f, "MATX", fr + 292, 64u);
-            SmfSave_Chunk(&f, "PARE", fr + 356, 4u);
-            SmfSave_Chunk(&f, "OBB ", fr + 368, 60u);
-            SmfSave_Chunk(&f, "OBBF", fr + 364, 1u);
-            SmfSave_End(&f, at);
+            SmfSave_End(&f, SmfSave_Begin(&f, "FRAM", fr, s_SmfFrame));
         }
         for (byte* ms = Smf_Head(model + 32); ms != null; ms = Smf_Next(ms), Smf.Progress(++done, total))
         {
-            uint at = SmfSave_Begin(&f, "MESH", ms), nf = *(uint*)(ms + 5600), nb = *(uint*)(ms + 308);
-            SmfSave_Chunk(&f, "VERT", (void*)*(int*)(ms + 6084), *(uint*)(ms + 5596) * 52u);
-            SmfSave_Chunk(&f, "FACE", (void*)*(int*)(ms + 6088), nf * 12u);
-            SmfSave_Chunk(&f, "FMAT", (void*)*(int*)(ms + 6092), nf * 4u);
+            uint at = SmfSave_Begin(&f, "MESH", ms, s_SmfMesh), nb = *(uint*)(ms + 308);
+            SmfSave_Chunk(&f, "FMAT", (void*)*(int*)(ms + 6092), *(uint*)(ms + 5600) * 4u);
             SmfSave_Chunk(&f, "BNAM", ms + 2872, nb * 64u);
             SmfSave_Chunk(&f, "BOFS", ms + 312, nb * 64u);
-            SmfSave_Chunk(&f, "MOPT", ms + 5593, 1u);
-            SmfSave_Chunk(&f, "OBB ", ms + 5604, 60u);
             for (byte* mt = Smf_Head(ms + 292); mt != null; mt = Smf_Next(mt))
             {
-                uint m = SmfSave_Begin(&f, "MTRL", mt);
-                SmfSave_Chunk(&f, "COLR", mt + 1612, 60u);
-                SmfSave_Chunk(&f, "VALU", mt + 1696, 8u);
+                uint m = SmfSave_Begin(&f, "MTRL", mt, s_SmfMaterial);
                 for (int k = 0; k < 5; k++)
                 {
                     sbyte* name = SmfMaterial_GetTextureName((CMaterial*)mt, k);
@@ -302,25 +306,15 @@ internal unsafe partial class Module1
                 }
                 SmfSave_End(&f, m);
             }
-            byte* col = (byte*)SmfMesh_GetCollision((CMesh*)ms);
-            uint c = SmfSave_Begin(&f, "COLL", null);
-            SmfSave_Chunk(&f, "C_AT", (void*)*(int*)(col + 292), *(uint*)(col + 304) * 12u);
-            SmfSave_Chunk(&f, "C_FC", (void*)*(int*)(col + 296), *(uint*)(col + 308) * 32u);
-            SmfSave_Chunk(&f, "C_VX", (void*)*(int*)(col + 300), *(uint*)(col + 312) * 28u);
-            SmfSave_End(&f, c);
+            SmfSave_End(&f, SmfSave_Begin(&f, "COLL", ms + 5768, s_SmfCollision, false));
             SmfSave_End(&f, at);
         }
         for (byte* set = Smf_Head(model + 64); set != null; set = Smf_Next(set), Smf.Progress(++done, total))
         {
-            uint at = SmfSave_Begin(&f, "ANIS", set);
-            SmfSave_Chunk(&f, "TIME", set + 308, 4u);
+            uint at = SmfSave_Begin(&f, "ANIS", set, s_SmfSet);
             for (byte* a = Smf_Head(set + 292); a != null; a = Smf_Next(a))
             {
-                uint k = SmfSave_Begin(&f, "ANIM", a);
-                SmfSave_Chunk(&f, "KSCL", (void*)*(int*)(a + 308), *(uint*)(a + 296) * 16u);
-                SmfSave_Chunk(&f, "KROT", (void*)*(int*)(a + 312), *(uint*)(a + 300) * 20u);
-                SmfSave_Chunk(&f, "KPOS", (void*)*(int*)(a + 316), *(uint*)(a + 304) * 16u);
-                SmfSave_End(&f, k);
+                SmfSave_End(&f, SmfSave_Begin(&f, "ANIM", a, s_SmfAnimation));
             }
             SmfSave_End(&f, at);
         }
@@ -347,40 +341,47 @@ internal unsafe partial class Module1
             return false;
         }
         Smf_Check(End - p >= 8 && *(uint*)(p + 4) <= End - p - 8, "truncated chunk");
-        Id = Smf_IdName(*(uint*)p);
+        uint id = *(uint*)p;
+        Id = new string(new[] { (char)(id >> 24), (char)(id >> 16 & 255), (char)(id >> 8 & 255), (char)(id & 255) });
         Size = *(uint*)(p + 4);
         p = pData + Size;
         return true;
     }
 
-    /// <summary>Copies a chunk's data, which must be exactly Size bytes.</summary>
-    static void Smf_Copy(string Id, byte* pData, uint DataSize, void* pDest, uint Size)
+    /// <summary>Reads a NAME chunk or one of Fields into pObject; false for any other chunk.</summary>
+    static bool Smf_ReadField(byte* pObject, string Id, byte* pData, uint Size, (string Id, int Offset, int Count, uint Size)[] Fields)
     {
-        Smf_Check(DataSize == Size, $"chunk {Id}: {DataSize} bytes where {Size} belong");
-        Buffer.MemoryCopy(pData, pDest, Size, Size);
+        if (Id == "NAME")
+        {
+            Smf_Check(Size < 260, "NAME longer than 259 bytes");
+            Buffer.MemoryCopy(pData, pObject + 32, Size, Size);
+            return true;
+        }
+        foreach (var (id, offset, count, size) in Fields)
+        {
+            if (id == Id)
+            {
+                Smf_Check(count < 0 ? Size == size : Size % size == 0, $"chunk {Id}: {Size} bytes do not fit");
+                if (count >= 0)
+                {
+                    delete((void*)*(int*)(pObject + offset));
+                    *(int*)(pObject + offset) = (int)@new(Size);
+                    *(uint*)(pObject + count) = Size / size;
+                }
+                Buffer.MemoryCopy(pData, count < 0 ? pObject + offset : (void*)*(int*)(pObject + offset), Size, Size);
+                return true;
+            }
+        }
+        return false;
     }
 
-    /// <summary>The number of Size-byte records in a chunk.</summary>
-    static uint Smf_Count(string Id, uint DataSize, uint Size)
+    /// <summary>Reads an object that holds its NAME and Fields only.</summary>
+    static void Smf_ReadObject(byte* pObject, byte* pData, uint Size, (string Id, int Offset, int Count, uint Size)[] Fields)
     {
-        Smf_Check(DataSize % Size == 0, $"chunk {Id}: {DataSize} bytes are not records of {Size}");
-        return DataSize / Size;
-    }
-
-    /// <summary>An arena copy of a chunk of Size-byte records, its address put into the int at pField.</summary>
-    static uint Smf_Array(string Id, byte* pData, uint DataSize, uint Size, byte* pField)
-    {
-        uint n = Smf_Count(Id, DataSize, Size);
-        delete((void*)*(int*)pField);
-        *(int*)pField = (int)@new(DataSize);
-        Buffer.MemoryCopy(pData, (void*)*(int*)pField, DataSize, DataSize);
-        return n;
-    }
-
-    static void Smf_ReadName(byte* pObject, byte* pData, uint Size)
-    {
-        Smf_Check(Size < 260, "NAME longer than 259 bytes");
-        Buffer.MemoryCopy(pData, pObject + 32, Size, Size);
+        for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
+        {
+            Smf_Check(Smf_ReadField(pObject, id, d, n, Fields), $"unknown chunk {id}");
+        }
     }
 
     /// <summary>A model from an .smf file; 0 after a Logout line when the file is missing, foreign, truncated or malformed.</summary>
@@ -395,104 +396,128 @@ internal unsafe partial class Module1
             return null;
         }
         uint size = CFile_GetSize(&f);
-        byte* buf = (byte*)@new(size);
+        byte* buf = (byte*)@new(size), model = (byte*)@new(96u);
         bool whole = CFile_Read(&f, buf, size) == size;
         CFile_Close(&f);
-        CModel* model = (CModel*)@new(96u);
         CLoaderFromSMF loader;
-        SmfLoaderFromSmf_Construct(&loader, model);
+        SmfLoaderFromSmf_Construct(&loader, (CModel*)model);
         try
         {
             Smf_Check(whole && size >= 8 && *(uint*)buf == Smf_Id("SMF ") && *(uint*)(buf + 4) == 1u, $"{file} is not an .smf file");
             for (byte* p = buf + 8; Smf_NextChunk(ref p, buf + size, out string id, out byte* d, out uint n); Smf.Progress((int)(p - buf), (int)size))
             {
-                switch (id)
+                if (id == "FRAM")
                 {
-                    case "FRAM": SmfLoaderFromSmf_ReadFrame(&loader, d, n); break;
-                    case "MESH": SmfLoaderFromSmf_ReadMesh(&loader, d, n, Path.GetDirectoryName(file)); break;
-                    case "ANIS": SmfLoaderFromSmf_ReadAnimationSet(&loader, d, n); break;
-                    default: throw new InvalidDataException($"unknown chunk {id}");
+                    byte* fr = (byte*)@new(532u);
+                    int index = *(int*)(model + 28);
+                    List_Add(model + 16, fr);
+                    *(int*)(fr + 356) = -1;
+                    Smf_ReadObject(fr, d, n, s_SmfFrame);
+                    Smf_Check(*(int*)(fr + 356) >= -1 && *(int*)(fr + 356) < index, "a frame's parent does not come before it");
+                    akf((SObbData*)(fr + 368));
+                    Smf.Logout($"frame {new string((sbyte*)(fr + 32))}");
+                }
+                else if (id == "MESH")
+                {
+                    SmfLoaderFromSmf_ReadMesh(&loader, d, n, Path.GetDirectoryName(file));
+                }
+                else
+                {
+                    Smf_Check(id == "ANIS", $"unknown chunk {id}");
+                    byte* set = (byte*)@new(312u);
+                    List_Add(model + 64, set);
+                    for (byte* q = d; Smf_NextChunk(ref q, d + n, out string sid, out byte* sd, out uint sn);)
+                    {
+                        if (!Smf_ReadField(set, sid, sd, sn, s_SmfSet))
+                        {
+                            Smf_Check(sid == "ANIM", $"unknown chunk {sid}");
+                            byte* a = (byte*)@new(320u);
+                            List_Add(set + 292, a);
+                            Smf_ReadObject(a, sd, sn, s_SmfAnimation);
+                        }
+                    }
+                    Smf.Logout($"animation set {new string((sbyte*)(set + 32))}: {*(int*)(set + 304)} animations, {*(int*)(set + 308)} ticks");
                 }
             }
-            SmfModel_ResolveBoneIndices(model);
-            SmfModel_Finish(model);
+            SmfModel_ResolveBoneIndices((CModel*)model);
+            SmfModel_Finish((CModel*)model);
         }
         catch (InvalidDataException e)
         {
             Smf.Logout($"error: {e.Message}");
-            aox(model);
+            aox((CModel*)model);
             delete(model);
             model = null;
         }
         delete(buf);
         SmfLoaderFromSmf_Destruct(&loader);
-        return model;
+        return (CModel*)model;
     }
 
-    static void SmfLoaderFromSmf_ReadFrame(CLoaderFromSMF* _this, byte* pData, uint Size)
-    {
-        byte* model = (byte*)*(int*)_this, fr = (byte*)@new(532u);
-        int index = *(int*)(model + 28);
-        List_Add(model + 16, fr);
-        *(D3DXMATRIX*)(fr + 292) = Smf_Identity();
-        *(int*)(fr + 356) = -1;
-        for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
-        {
-            switch (id)
-            {
-                case "NAME": Smf_ReadName(fr, d, n); break;
-                case "MATX": Smf_Copy(id, d, n, fr + 292, 64u); break;
-                case "PARE": Smf_Copy(id, d, n, fr + 356, 4u); break;
-                case "OBB ": Smf_Copy(id, d, n, fr + 368, 60u); break;
-                case "OBBF": Smf_Copy(id, d, n, fr + 364, 1u); break;
-                default: throw new InvalidDataException($"unknown frame chunk {id}");
-            }
-        }
-        Smf_Check(*(int*)(fr + 356) >= -1 && *(int*)(fr + 356) < index, "a frame's parent does not come before it");
-        akf((SObbData*)(fr + 368));
-        Smf.Logout($"frame {new string((sbyte*)(fr + 32))}");
-    }
-
+    /// <summary>A mesh chunk: its fields, FMAT, BNAM, BOFS, a MTRL per material and COLL; then every index is checked against what it points into.</summary>
     static void SmfLoaderFromSmf_ReadMesh(CLoaderFromSMF* _this, byte* pData, uint Size, string Folder)
     {
-        byte* model = (byte*)*(int*)_this, ms = (byte*)@new(6096u);
-        List_Add(model + 32, ms);
+        byte* ms = (byte*)@new(6096u);
+        List_Add((byte*)*(int*)_this + 32, ms);
         uint nfm = 0;
         for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
         {
+            if (Smf_ReadField(ms, id, d, n, s_SmfMesh))
+            {
+                continue;
+            }
             switch (id)
             {
-                case "NAME": Smf_ReadName(ms, d, n); break;
-                case "VERT": *(uint*)(ms + 5596) = Smf_Array(id, d, n, 52u, ms + 6084); break;
-                case "FACE": *(uint*)(ms + 5600) = Smf_Array(id, d, n, 12u, ms + 6088); break;
-                case "FMAT": nfm = Smf_Array(id, d, n, 4u, ms + 6092); break;
-                case "BNAM":
-                    Smf_Check((*(uint*)(ms + 308) = Smf_Count(id, n, 64u)) <= 40u, "more than 40 bones");
-                    Smf_Copy(id, d, n, ms + 2872, n);
+                case "FMAT":
+                    Smf_Check(n % 4 == 0, "FMAT is not a uint per face");
+                    nfm = n / 4;
+                    delete((void*)*(int*)(ms + 6092));
+                    *(int*)(ms + 6092) = (int)@new(n);
+                    Buffer.MemoryCopy(d, (void*)*(int*)(ms + 6092), n, n);
                     break;
-                case "BOFS": Smf_Copy(id, d, n, ms + 312, *(uint*)(ms + 308) * 64u); break;
-                case "MOPT": Smf_Copy(id, d, n, ms + 5593, 1u); break;
-                case "OBB ": Smf_Copy(id, d, n, ms + 5604, 60u); break;
-                case "MTRL": SmfLoaderFromSmf_ReadMaterial(_this, d, n, (CMesh*)ms, Folder); break;
+                case "BNAM":
+                case "BOFS":
+                    Smf_Check(n % 64 == 0 && n <= 40 * 64, $"{id}: at most 40 bones of 64 bytes");
+                    Buffer.MemoryCopy(d, ms + (id == "BNAM" ? 2872 : 312), n, n);
+                    *(uint*)(ms + 308) = n / 64;
+                    break;
+                case "MTRL":
+                    byte* mt = (byte*)@new(1704u);
+                    List_Add(ms + 292, mt);
+                    for (byte* q = d; Smf_NextChunk(ref q, d + n, out string tid, out byte* td, out uint tn);)
+                    {
+                        if (tid == "OPTN")
+                        {
+                            SmfLoaderFromSmf_ReadMaterialOption(_this, td, tn, (CMaterial*)mt);
+                        }
+                        else if (!Smf_ReadField(mt, tid, td, tn, s_SmfMaterial))
+                        {
+                            Smf_Check(tid.StartsWith("TEX") && tid[3] >= '0' && tid[3] <= '4' && tn < 260, $"unknown chunk {tid}");
+                            Buffer.MemoryCopy(td, SmfMaterial_GetTextureName((CMaterial*)mt, tid[3] - '0'), tn, tn);
+                        }
+                    }
+                    Smf.Logout($"material {new string((sbyte*)(mt + 32))}");
+                    SmfMaterial_LoadTextures((CMaterial*)mt, Folder);
+                    break;
                 case "COLL":
                     for (byte* q = d; Smf_NextChunk(ref q, d + n, out string cid, out byte* cd, out uint cn);)
                     {
                         switch (cid)
                         {
-                            case "C_AT": Smf_Count(cid, cn, 12u); SmfLoaderFromSmf_ReadCollisionAttributes(_this, cd, cn, (CMesh*)ms); break;
-                            case "C_FC": Smf_Count(cid, cn, 32u); SmfLoaderFromSmf_ReadCollisionFaces(_this, cd, cn, (CMesh*)ms); break;
-                            case "C_VX": Smf_Count(cid, cn, 28u); SmfLoaderFromSmf_ReadCollisionVertices(_this, cd, cn, (CMesh*)ms); break;
-                            default: throw new InvalidDataException($"unknown collision chunk {cid}");
+                            case "C_AT": SmfLoaderFromSmf_ReadCollisionAttributes(_this, cd, cn, (CMesh*)ms); break;
+                            case "C_FC": SmfLoaderFromSmf_ReadCollisionFaces(_this, cd, cn, (CMesh*)ms); break;
+                            case "C_VX": SmfLoaderFromSmf_ReadCollisionVertices(_this, cd, cn, (CMesh*)ms); break;
+                            default: throw new InvalidDataException($"unknown chunk {cid}");
                         }
                     }
                     break;
-                default: throw new InvalidDataException($"unknown mesh chunk {id}");
+                default: throw new InvalidDataException($"unknown chunk {id}");
             }
         }
         uint nv = *(uint*)(ms + 5596), nf = *(uint*)(ms + 5600), nm = Math.Max(*(uint*)(ms + 304), 1u);
         uint* idx = (uint*)*(int*)(ms + 6088), fm = (uint*)*(int*)(ms + 6092);
         CCollision* col = SmfMesh_GetCollision((CMesh*)ms);
-        Smf_Check(nfm == nf, "a mesh has not a material per face");
+        Smf_Check(nfm == nf, "FMAT does not give every face a material");
         for (uint i = 0; i < nf * 3; i++)
         {
             Smf_Check(idx[i] < nv && fm[i / 3] < nm, "a face's vertex or material is out of range");
@@ -508,66 +533,5 @@ internal unsafe partial class Module1
         }
         akf((SObbData*)(ms + 5604));
         Smf.Logout($"mesh {new string((sbyte*)(ms + 32))}: {nv} vertices, {nf} triangles, {*(int*)(ms + 304)} materials, {*(int*)(ms + 308)} bones");
-    }
-
-    static void SmfLoaderFromSmf_ReadMaterial(CLoaderFromSMF* _this, byte* pData, uint Size, CMesh* pMesh, string Folder)
-    {
-        byte* mt = (byte*)@new(1704u);
-        List_Add((byte*)pMesh + 292, mt);
-        for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
-        {
-            switch (id)
-            {
-                case "NAME": Smf_ReadName(mt, d, n); break;
-                case "COLR": Smf_Copy(id, d, n, mt + 1612, 60u); break;
-                case "VALU": Smf_Copy(id, d, n, mt + 1696, 8u); break;
-                case "OPTN": SmfLoaderFromSmf_ReadMaterialOption(_this, d, n, (CMaterial*)mt); break;
-                case "TEX0" or "TEX1" or "TEX2" or "TEX3" or "TEX4":
-                    Smf_Check(n < 260, $"{id} longer than 259 bytes");
-                    Buffer.MemoryCopy(d, SmfMaterial_GetTextureName((CMaterial*)mt, id[3] - '0'), n, n);
-                    break;
-                default: throw new InvalidDataException($"unknown material chunk {id}");
-            }
-        }
-        Smf.Logout($"material {new string((sbyte*)(mt + 32))}");
-        SmfMaterial_LoadTextures((CMaterial*)mt, Folder);
-    }
-
-    static void SmfLoaderFromSmf_ReadAnimationSet(CLoaderFromSMF* _this, byte* pData, uint Size)
-    {
-        byte* model = (byte*)*(int*)_this, set = (byte*)@new(312u);
-        List_Add(model + 64, set);
-        for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
-        {
-            switch (id)
-            {
-                case "NAME": Smf_ReadName(set, d, n); break;
-                case "TIME": Smf_Copy(id, d, n, set + 308, 4u); break;
-                case "ANIM": SmfLoaderFromSmf_ReadAnimation(set, d, n); break;
-                default: throw new InvalidDataException($"unknown animation set chunk {id}");
-            }
-        }
-        Smf.Logout($"animation set {new string((sbyte*)(set + 32))}: {*(int*)(set + 304)} animations");
-    }
-
-    static void SmfLoaderFromSmf_ReadAnimation(byte* pSet, byte* pData, uint Size)
-    {
-        byte* a = (byte*)@new(320u);
-        List_Add(pSet + 292, a);
-        for (byte* p = pData; Smf_NextChunk(ref p, pData + Size, out string id, out byte* d, out uint n);)
-        {
-            switch (id)
-            {
-                case "NAME": Smf_ReadName(a, d, n); break;
-                case "KSCL": SmfAnimation_CreateScaleKeys((CAnimation*)a, Smf_Count(id, n, 16u)); break;
-                case "KROT": SmfAnimation_CreateRotateKeys((CAnimation*)a, Smf_Count(id, n, 20u)); break;
-                case "KPOS": SmfAnimation_CreateTranslateKeys((CAnimation*)a, Smf_Count(id, n, 16u)); break;
-                default: throw new InvalidDataException($"unknown animation chunk {id}");
-            }
-            if (id[0] == 'K')
-            {
-                Buffer.MemoryCopy(d, (void*)*(int*)(a + (id == "KSCL" ? 308 : id == "KROT" ? 312 : 316)), n, n);
-            }
-        }
     }
 }

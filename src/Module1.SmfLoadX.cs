@@ -131,10 +131,10 @@ internal unsafe partial class Module1
     /// <summary>A face list (count, then each face's corner count and indices), every index below Limit.</summary>
     static int[][] Smf_ReadFaces(XFileData o, int Limit)
     {
-        var faces = new int[o.Int()][];
+        var faces = new int[o.Count()][];
         for (int f = 0; f < faces.Length; f++)
         {
-            faces[f] = new int[o.Int()];
+            faces[f] = new int[o.Count()];
             for (int k = 0; k < faces[f].Length; k++)
             {
                 faces[f][k] = o.Int();
@@ -155,17 +155,17 @@ internal unsafe partial class Module1
     static void SmfLoaderFromX_ReadMesh(CLoaderFromX* _this, XFileData o, string FrameName, D3DXMATRIX* pWorld)
     {
         byte* model = (byte*)*(int*)_this;
-        int nPos = o.Int();
+        int nPos = o.Count();
         float[] pos = Smf_ReadFloats(o, nPos * 3);
         int[][] faces = Smf_ReadFaces(o, nPos), nFaces = null;
         float[] nrm = null, uv = null;
         XFileData normals = o.Child("MeshNormals"), tc = o.Child("MeshTextureCoords"), mtrls = o.Child("MeshMaterialList");
         if (normals != null)
         {
-            nrm = Smf_ReadFloats(normals, normals.Int() * 3);
+            nrm = Smf_ReadFloats(normals, normals.Count() * 3);
             nFaces = Smf_ReadFaces(normals, nrm.Length / 3);
         }
-        if (tc != null && (uv = Smf_ReadFloats(tc, tc.Int() * 2)).Length < nPos * 2)
+        if (tc != null && (uv = Smf_ReadFloats(tc, tc.Count() * 2)).Length < nPos * 2)
         {
             throw new InvalidDataException($"mesh {o.Name}: too few texture coordinates");
         }
@@ -211,7 +211,8 @@ internal unsafe partial class Module1
         var faceMat = new int[faces.Length];
         if (mtrls != null)
         {
-            int nMat = mtrls.Int(), n = mtrls.Int();
+            mtrls.Int();
+            int n = mtrls.Count();
             for (int f = 0; f < Math.Max(n, faces.Length); f++)
             {
                 int m = f < n ? mtrls.Int() : faceMat[Math.Max(n - 1, 0)];
@@ -248,7 +249,7 @@ internal unsafe partial class Module1
             }
             (*(int*)(mesh + 308))++;
             Smf_SetText(mesh + 2872 + b * 64, 64, bone);
-            var vi = new int[s.Int()];
+            var vi = new int[s.Count()];
             for (int j = 0; j < vi.Length; j++)
             {
                 if ((uint)(vi[j] = s.Int()) >= (uint)nPos)
@@ -280,33 +281,28 @@ internal unsafe partial class Module1
         {
             float* p = (float*)(v + i * 52);
             var (P, N) = src[i];
-            D3DXVECTOR3 a = new() { x = pos[P * 3], y = pos[P * 3 + 1], z = pos[P * 3 + 2] };
-            D3DXVECTOR3 n = N >= 0 ? new() { x = nrm[N * 3], y = nrm[N * 3 + 1], z = nrm[N * 3 + 2] } : default;
+            for (int k = 0; k < 3; k++)
+            {
+                p[k] = pos[P * 3 + k];
+                p[3 + k] = N >= 0 ? nrm[N * 3 + k] : 0f;
+            }
             if (skins.Count == 0)
             {
-                D3DXVec3TransformCoord(&a, &a, pWorld);
-                D3DXVec3TransformNormal(&n, &n, pWorld);
-                D3DXVec3Normalize(&n, &n);
+                D3DXVec3TransformCoord((D3DXVECTOR3*)p, (D3DXVECTOR3*)p, pWorld);
+                D3DXVec3Normalize((D3DXVECTOR3*)(p + 3), D3DXVec3TransformNormal((D3DXVECTOR3*)(p + 3), (D3DXVECTOR3*)(p + 3), pWorld));
             }
-            *(D3DXVECTOR3*)p = a;
-            *(D3DXVECTOR3*)(p + 3) = n;
-            if (uv != null)
-            {
-                p[6] = uv[P * 2];
-                p[7] = uv[P * 2 + 1];
-            }
+            p[6] = uv != null ? uv[P * 2] : 0f;
+            p[7] = uv != null ? uv[P * 2 + 1] : 0f;
             for (int k = 0; k < 4; k++)
             {
                 p[8 + k] = w[P * 4 + k];
                 v[i * 52 + 48 + k] = bi[P * 4 + k];
             }
         }
-        for (int t = 0; t < nf; t++)
+        for (int t = 0; t < nf * 3; t++)
         {
-            idx[t * 3] = (uint)tris[t * 3];
-            idx[t * 3 + 1] = (uint)tris[t * 3 + 1];
-            idx[t * 3 + 2] = (uint)tris[t * 3 + 2];
-            fm[t] = (uint)faceMat[triFace[t]];
+            idx[t] = (uint)tris[t];
+            fm[t / 3] = (uint)faceMat[triFace[t / 3]];
         }
         Smf_FitBox((SObbData*)(mesh + 5604), v, nv);
         SmfMesh_BuildCollision((CMesh*)mesh);
@@ -385,7 +381,7 @@ internal unsafe partial class Module1
             List_Add(set + 292, anim);
             foreach (var key in a.Children.FindAll(c => c.Type == "AnimationKey"))
             {
-                int type = key.Int(), n = key.Int();
+                int type = key.Int(), n = key.Count();
                 int size = type switch { 0 => 4, 1 or 2 => 3, 4 => 16, _ => throw new InvalidDataException($"AnimationKey: key type {type} unknown") };
                 if (type == 0 || type == 4)
                 {

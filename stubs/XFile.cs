@@ -5,6 +5,7 @@
  * file order (numbers as double, strings), and its child objects and {references} in file order.
  * Binary and compressed files are refused. Every failure is an InvalidDataException with a message.
  */
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -22,6 +23,8 @@ internal sealed class XFileData
     public object Next() => m_Next < Values.Count ? Values[m_Next++] : throw new InvalidDataException($"{Type} {Name}: too few values");
     public float Float() => Next() is double d ? (float)d : throw new InvalidDataException($"{Type} {Name}: a number was expected");
     public int Int() => (int)Float();
+    /// <summary>A count of what follows: no more than the values left.</summary>
+    public int Count() => Int() is int n && n >= 0 && n <= Values.Count - m_Next ? n : throw new InvalidDataException($"{Type} {Name}: a count out of range");
     public string String() => Next() as string ?? throw new InvalidDataException($"{Type} {Name}: a string was expected");
     /// <summary>Reading starts again at the first value.</summary>
     public XFileData Rewind()
@@ -39,11 +42,7 @@ internal sealed class XFileData
         {
             bytes = File.ReadAllBytes(FileName.Replace('\\', '/'));
         }
-        catch (IOException)
-        {
-            throw new InvalidDataException($"cannot open {FileName}");
-        }
-        catch (System.UnauthorizedAccessException)
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
             throw new InvalidDataException($"cannot open {FileName}");
         }
