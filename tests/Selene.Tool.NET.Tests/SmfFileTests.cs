@@ -20,12 +20,13 @@ Frame Root {
   2; 4;0,1,2,3;, 3;1,4,2;;
   MeshNormals { 1; 0;0;-1;; 2; 4;0,0,0,0;, 3;0,0,0;; }
   MeshTextureCoords { 5; 0;0;, 1;0;, 1;1;, 0;1;, 1;0;; }
-  MeshMaterialList { 2; 2; 0, 1;; {Red} Material Blue { 0;0;1;1;; 4; 0;0;0;; 0;0;0;; } }
+  MeshMaterialList { 2; 2; 0, 1;; {Red} Material Blue { 0;0;1;1;; 4; 0;0;0;; 0;0;0;; TextureFilename { ""gone.png""; } } }
   SkinWeights { ""Bone""; 2; 1, 4; 1.0, 0.5; 1,0,0,0, 0,1,0,0, 0,0,1,0, -2,0,0,1;; }
  }
 }
 AnimationSet Walk {
  Animation { {Bone} AnimationKey { 0; 2; 0;4;1,0,0,0;;, 10;4;0.5,0.5,0.5,0.5;;; } AnimationKey { 2; 1; 5;3;2,0,0;;; } }
+ Animation { {Root} AnimationKey { 4; 1; 20;16; 2,0,0,0, 0,2,0,0, 0,0,2,0, 1,2,3,1;;; } }
 }
 ";
         readonly string dir = Directory.CreateTempSubdirectory("smf").FullName;
@@ -70,6 +71,7 @@ AnimationSet Walk {
             Assert.Equal(0ul, Mesh.GetMaterialHandle(mesh, 2));
             Assert.Equal(("Red", "tex.tga", 1, 8f, 0.5f), (S(red, 32), S(red, 312), I((ulong)I(red, 292), 0), F(red, 1660), F(red, 1628)));
             Assert.Equal(("Blue", 1f, 0), (S(blue, 32), F(blue, 1612 + 8), I(blue, 292)));
+            Assert.Contains($"texture {Path.Combine(dir, "gone.png")} not loaded", log);
 
             // collision: an attribute per material, faces grouped by material, the last face's plane
             ulong col = mesh + 5768;
@@ -78,7 +80,10 @@ AnimationSet Walk {
             Assert.Equal((3, 5, 1f), (I(col, 308), I(col, 312), F((ulong)I(col, 296) + 64, 20)));
 
             ulong set = (ulong)I(m, 68), anim = (ulong)I(set, 296);
-            Assert.Equal(("Walk", 10, "Bone", 0, 2, 1), (S(set, 32), I(set, 308), S(anim, 32), I(anim, 296), I(anim, 300), I(anim, 304)));
+            Assert.Equal(("Walk", 20, "Bone", 0, 2, 1), (S(set, 32), I(set, 308), S(anim, 32), I(anim, 296), I(anim, 300), I(anim, 304)));
+            // the matrix key splits into scale 2, no turn, position (1, 2, 3)
+            ulong mat = (ulong)I(anim, 8);
+            Assert.Equal(("Root", 2f, 1f, 3f), (S(mat, 32), F((ulong)I(mat, 308), 4), F((ulong)I(mat, 312), 16), F((ulong)I(mat, 316), 12)));
             float* rot = (float*)(I(anim, 312) + 20);
             Assert.Equal((10, 0.5f, 1f, 5, 2f), (*(int*)rot, rot[4], F((ulong)I(anim, 312), 16), I((ulong)I(anim, 316), 0), F((ulong)I(anim, 316), 4)));
 
@@ -134,6 +139,7 @@ AnimationSet Walk {
             Same(aa, ab, 32, 276);
             SameAt(aa, ab, 312, 40);
             SameAt(aa, ab, 316, 16);
+            SameAt((ulong)I(aa, 8), (ulong)I(ab, 8), 312, 20);
             Assert.Equal(Model.GetSize(a), Model.GetSize(b));
             Assert.Contains(log, l => l.StartsWith("saved 2 frames, 1 meshes, 1 animation sets"));
             Model.Release(a);
