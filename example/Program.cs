@@ -32,3 +32,13 @@ Stubs.Win32.ReleaseAllKeys();
 string Arg(int i) => args.Length > i ? args[i] : null;
 RendererExample.Run(Arg(1));
 StmExample.Run(Arg(2));
+if (Arg(0) != null)
+{
+    SmfExample.Run(Arg(0));
+    ulong hModel = SeleneToolNET.SMF.Model.LoadFromX(Arg(0), false);
+    if (hModel != 0)
+    {
+        SmfEditExample.Run(hModel, Arg(1));
+        SeleneToolNET.SMF.Model.Release(hModel);
+    }
+}
