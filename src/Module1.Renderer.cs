@@ -109,10 +109,10 @@ internal unsafe partial class Module1
         *(uint*)(v + 3) = Color;
     }
 
-    /// <summary>Sets untextured XYZ|DIFFUSE vertices and draws Lines lines of v (nothing for none).</summary>
+    /// <summary>Sets untextured XYZ|DIFFUSE vertices and draws Lines lines of v (nothing for none, or without a device).</summary>
     static void Renderer_DrawLines(float* v, int Lines)
     {
-        if (Lines == 0)
+        if (Lines == 0 || ji == null)
         {
             return;
         }

@@ -94,7 +94,6 @@ internal unsafe partial class Module1
         int index = *(int*)(model + 28);
         List_Add(model + 16, frame);
         *(int*)(frame + 356) = Parent;
-        akf((SObbData*)(frame + 368));
         D3DXMATRIX* local = (D3DXMATRIX*)(frame + 292);
         *local = Smf_Identity();
         XFileData t = o.Child("FrameTransformMatrix");
@@ -104,6 +103,8 @@ internal unsafe partial class Module1
         }
         D3DXMATRIX world;
         D3DXMatrixMultiply(&world, local, pParent);
+        D3DXVECTOR3 origin = new() { x = world.m[12], y = world.m[13], z = world.m[14] };
+        Obb_FromMinMax((SObbData*)(frame + 368), &origin, &origin);
         Smf.Logout($"frame {o.Name}");
         foreach (var c in o.Children)
         {
