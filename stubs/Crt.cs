@@ -1,6 +1,6 @@
 /*
- * Stand-in for the C runtime that the native half called: operator new and delete, strcpy_s and
- * stricmp. Every native object must sit below 2 GB (Module1 keeps pointers in 4-byte fields), so
+ * Stand-in for the C runtime that the native half called: operator new and delete, and strcpy_s.
+ * Every native object must sit below 2 GB (Module1 keeps pointers in 4-byte fields), so
  * new hands out zeroed blocks from one arena that is reserved with libc mmap at a low address;
  * delete gives a block back for reuse by a later new of the same rounded size.
  */
@@ -106,17 +106,5 @@ internal unsafe partial class Module1
             p0[0] = 0;
         }
         return 34;
-    }
-
-    public static int stricmp(sbyte* p0, sbyte* p1)
-    {
-        for (;; p0++, p1++)
-        {
-            int a = char.ToLowerInvariant((char)(byte)*p0), b = char.ToLowerInvariant((char)(byte)*p1);
-            if (a != b || a == 0)
-            {
-                return a - b;
-            }
-        }
     }
 }

@@ -32,24 +32,6 @@ internal unsafe partial class Module1
         return p0;
     }
 
-    public static D3DXMATRIX* D3DXMatrixRotationX(D3DXMATRIX* p0, float p1)
-    {
-        float c = MathF.Cos(p1), s = MathF.Sin(p1);
-        return D3DX_Set(p0, 1, 0, 0, 0, 0, c, s, 0, 0, -s, c, 0, 0, 0, 0, 1);
-    }
-
-    public static D3DXMATRIX* D3DXMatrixRotationY(D3DXMATRIX* p0, float p1)
-    {
-        float c = MathF.Cos(p1), s = MathF.Sin(p1);
-        return D3DX_Set(p0, c, 0, -s, 0, 0, 1, 0, 0, s, 0, c, 0, 0, 0, 0, 1);
-    }
-
-    public static D3DXMATRIX* D3DXMatrixRotationZ(D3DXMATRIX* p0, float p1)
-    {
-        float c = MathF.Cos(p1), s = MathF.Sin(p1);
-        return D3DX_Set(p0, c, s, 0, 0, -s, c, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
-    }
-
     public static D3DXMATRIX* D3DXMatrixLookAtLH(D3DXMATRIX* p0, D3DXVECTOR3* p1, D3DXVECTOR3* p2, D3DXVECTOR3* p3)
     {
         D3DXVECTOR3 z = new() { x = p2->x - p1->x, y = p2->y - p1->y, z = p2->z - p1->z };
@@ -127,14 +109,6 @@ internal unsafe partial class Module1
             float s = MathF.Sqrt(1f + m[10] - m[0] - m[5]) * 2f;
             *p0 = new D3DXQUATERNION { x = (m[2] + m[8]) / s, y = (m[6] + m[9]) / s, z = s / 4f, w = (m[1] - m[4]) / s };
         }
-        return p0;
-    }
-
-    public static D3DXQUATERNION* D3DXQuaternionNormalize(D3DXQUATERNION* p0, D3DXQUATERNION* p1)
-    {
-        float len = MathF.Sqrt(p1->x * p1->x + p1->y * p1->y + p1->z * p1->z + p1->w * p1->w);
-        float k = len > 0f ? 1f / len : 0f;
-        *p0 = new D3DXQUATERNION { x = p1->x * k, y = p1->y * k, z = p1->z * k, w = p1->w * k };
         return p0;
     }
 }

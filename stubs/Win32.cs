@@ -25,8 +25,6 @@ namespace Stubs
         public static void ReleaseAllKeys() => Array.Clear(Keys);
 
         public static void RegisterWindow(int hWnd, int Width, int Height) => Windows[hWnd] = (Width, Height);
-
-        public static void UnregisterWindow(int hWnd) => Windows.Remove(hWnd);
     }
 }
 
