@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SeleneToolNET.SMF;
 using Xunit;
 
@@ -95,6 +96,19 @@ AnimationSet Walk {
             Assert.Contains("2 frames, 1 meshes, 2 materials, 1 animation sets, size 2.236068", log);
             Assert.Equal((3, 3), progress[^1]);
             Model.Release(m);
+        }
+
+        [Fact]
+        public void ReleaseGivesTheMeshAndItsMaterialsBack()
+        {
+            string x = Path.Combine(dir, "m.x");
+            ulong a = Model.LoadFromX(x, false), mesh = Mesh.GetHandle(a, 0);
+            var materials = new[] { Mesh.GetMaterialHandle(mesh, 0), Mesh.GetMaterialHandle(mesh, 1) };
+            Model.Release(a);
+            ulong b = Model.LoadFromX(x, false);
+            Assert.Equal(mesh, Mesh.GetHandle(b, 0));
+            Assert.Equal(materials.Order(), new[] { Mesh.GetMaterialHandle(mesh, 0), Mesh.GetMaterialHandle(mesh, 1) }.Order());
+            Model.Release(b);
         }
 
         static byte[] B(ulong h, int off, int n) => new Span<byte>((void*)(h + (ulong)off), n).ToArray();

@@ -86,6 +86,18 @@ namespace Selene.Tool.NET.Tests
         }
 
         [Fact]
+        public void ReleaseGivesTheMaterialsBack()
+        {
+            string file = Write("a.stm", File0);
+            ulong h = Model.LoadFromSTM(file);
+            var materials = new[] { Material.GetHandle(h, 0), Material.GetHandle(h, 1) };
+            Model.Release(h);
+            h = Model.LoadFromSTM(file);
+            Assert.Equal(materials.Order(), new[] { Material.GetHandle(h, 0), Material.GetHandle(h, 1) }.Order());
+            Model.Release(h);
+        }
+
+        [Fact]
         public void FaceFlipReversesEachTriangleInBothIndexSizesAndNegatesNormals()
         {
             ulong h = Model.LoadFromSTM(Write("a.stm", File0));
