@@ -21,10 +21,10 @@ namespace Selene.Tool.NET.Tests
         public void FrameControlCountsTheFramesACallerIsLate()
         {
             Timer.Initialize();
-            Timer.FrameControl(100);
-            Assert.Equal(1u, Timer.FrameControl(100));
-            System.Threading.Thread.Sleep(80);
-            Assert.True(Timer.FrameControl(100) > 1);
+            Timer.FrameControl(20);
+            Assert.Equal(1u, Timer.FrameControl(20));
+            System.Threading.Thread.Sleep(200);
+            Assert.True(Timer.FrameControl(20) > 1);
             Timer.Uninitialize();
         }
     }
