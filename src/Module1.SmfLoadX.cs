@@ -439,4 +439,46 @@ internal unsafe partial class Module1
         SmfAnimationSet_SetTime((CAnimationSet*)set, time);
         Smf.Logout($"animation set {o.Name}: {*(int*)(set + 304)} animations, {time} ticks");
     }
+
+    /// <summary>Gives every frame that is a bone the box of the vertices it moves (weight above 0) and turns that box on.</summary>
+    static void SmfModel_FitBoneBoxes(CModel* _this)
+    {
+        byte* model = (byte*)_this;
+        int n = *(int*)(model + 28);
+        var box = new float[n * 6];
+        var used = new bool[n];
+        Array.Fill(box, float.MaxValue);
+        fixed (float* b = box)
+        {
+            for (byte* mesh = Smf_Head(model + 32); mesh != null; mesh = Smf_Next(mesh))
+            {
+                byte* v = (byte*)*(int*)(mesh + 6084);
+                for (int i = 0; i < *(int*)(mesh + 5596); i++, v += 52)
+                {
+                    for (int k = 0; k < 4; k++)
+                    {
+                        int f = ((int*)(mesh + 5432))[v[48 + k]];
+                        if (((float*)v)[8 + k] > 0f && f >= 0)
+                        {
+                            if (!used[f])
+                            {
+                                used[f] = true;
+                                b[f * 6 + 3] = b[f * 6 + 4] = b[f * 6 + 5] = -float.MaxValue;
+                            }
+                            Smf_Extend(b + f * 6, b + f * 6 + 3, (float*)v);
+                        }
+                    }
+                }
+            }
+            byte* frame = Smf_Head(model + 16);
+            for (int f = 0; f < n; f++, frame = Smf_Next(frame))
+            {
+                if (used[f])
+                {
+                    Obb_FromMinMax((SObbData*)(frame + 368), (D3DXVECTOR3*)(b + f * 6), (D3DXVECTOR3*)(b + f * 6 + 3));
+                    frame[364] = 1;
+                }
+            }
+        }
+    }
 }
