@@ -70,9 +70,9 @@ internal unsafe partial class Module1
         IDirect3DDevice9_SetTransform(ji, D3DTS_WORLD, &m);
         float cy = MathF.Cos(il), sy = MathF.Sin(il), cp = MathF.Cos(im), sp = MathF.Sin(im);
         D3DXVECTOR3 at = Renderer_Target;
-        D3DXVECTOR3 eye = new() { x = at.x + io * sy * cp, y = at.y + io * sp, z = at.z - io * cy * cp };
+        D3DXVECTOR3 eye = new() { x = at.x - io * sy * cp, y = at.y + io * sp, z = at.z - io * cy * cp };
         // The up vector turns with the pitch, so the view stays defined past 90 degrees.
-        D3DXVECTOR3 up = new() { x = -sy * sp, y = cp, z = cy * sp };
+        D3DXVECTOR3 up = new() { x = sy * sp, y = cp, z = cy * sp };
         D3DXMatrixLookAtLH(&m, &eye, &at, &up);
         IDirect3DDevice9_SetTransform(ji, D3DTS_VIEW, &m);
         tagRECT rc;
@@ -174,9 +174,9 @@ internal unsafe partial class Module1
     {
         float cy = MathF.Cos(il), sy = MathF.Sin(il), cp = MathF.Cos(im), sp = MathF.Sin(im);
         float dx = -MoveX * io / 500f, dy = MoveY * io / 500f;
-        Renderer_Target.x += cy * dx - sy * sp * dy;
+        Renderer_Target.x += cy * dx + sy * sp * dy;
         Renderer_Target.y += cp * dy;
-        Renderer_Target.z += sy * dx + cy * sp * dy;
+        Renderer_Target.z += -sy * dx + cy * sp * dy;
     }
 
     /// <summary>The texture in an image file (PNG, BMP, TGA, JPEG), or null when it cannot be read.</summary>

@@ -80,7 +80,10 @@ namespace Selene.Tool.NET.Tests
         public void MayaLeftDragTurnsAndPitchStopsAt95Degrees()
         {
             Win32.SetKey(1, true);
-            Renderer.MayaCamera(100, 10000);
+            Renderer.MayaCamera(100, 50);
+            Renderer.Begin(7);
+            Assert.True(View()[2] > 0f);   // a right drag takes the eye to -x, looking towards +x
+            Renderer.MayaCamera(0, 9950);
             Assert.Equal(0.4f, Module1.il, 4);
             Assert.Equal(95f * MathF.PI / 180f, Module1.im, 4);
             Renderer.Begin(7);
@@ -91,13 +94,13 @@ namespace Selene.Tool.NET.Tests
         public void XsiLeftDragPansTheTargetAndTheView()
         {
             Win32.SetKey(1, true);
+            Module1.il = 0.4f;   // turned: the pan follows the view's own axes
             Renderer.XsiCamera(50, 0);
-            Assert.Equal(-50 * Module1.io / 500f, Module1.Renderer_Target.x, 4);
             Assert.Equal(0f, Module1.Renderer_Target.y);
             Renderer.XsiCamera(0, 50);
             Assert.Equal(50 * Module1.io / 500f, Module1.Renderer_Target.y, 4);
             Renderer.Begin(7);
-            Assert.Equal(-Module1.Renderer_Target.x, View()[12], 4);
+            Assert.Equal(50 * Module1.io / 500f, View()[12], 4);   // the target moved left along the view's right axis
         }
 
         [Fact]
