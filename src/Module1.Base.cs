@@ -74,7 +74,7 @@ internal unsafe partial class Module1
         p[37] = MathF.Sqrt(p[12] * p[12] + p[13] * p[13] + p[14] * p[14]);
     }
 
-    /// <summary>A box with unit axes around min..max.</summary>
+    /// <summary>A box with unit axes around min..max; its min and max stay as given.</summary>
     internal static void Obb_FromMinMax(SeleneTool.SObbData* _this, D3DXVECTOR3* pMin, D3DXVECTOR3* pMax)
     {
         float* p = (float*)_this;
@@ -87,6 +87,8 @@ internal unsafe partial class Module1
         p[13] = (pMax->y - pMin->y) * 0.5f;
         p[14] = (pMax->z - pMin->z) * 0.5f;
         akf(_this);
+        *(D3DXVECTOR3*)(p + 31) = *pMin;
+        *(D3DXVECTOR3*)(p + 34) = *pMax;
     }
 
     /// <summary>Appends a base object to a list (+4 head, +8 tail, +12 count).</summary>

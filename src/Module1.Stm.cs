@@ -6,6 +6,7 @@
  */
 using System;
 using System.IO;
+using System.Text;
 using Stm = SeleneToolNET.STM.Model;
 
 internal unsafe partial class Module1
@@ -60,7 +61,7 @@ internal unsafe partial class Module1
                 case STM_FRAM: StmLoaderFromStm_ReadFrame(&loader, p, n); break;
                 case STM_XFRM: StmLoaderFromStm_ReadExtraFrame(&loader, p, n); break;
                 case STM_MESH: StmLoaderFromStm_ReadMesh(&loader, p, n); break;
-                case STM_MTRL: StmLoaderFromStm_ReadMaterial(&loader, p, n); break;
+                case STM_MTRL: StmLoaderFromStm_ReadMaterial(&loader, p, n, Path.GetDirectoryName(name)); break;
                 case STM_COLL: StmLoaderFromStm_ReadCollision(&loader, p, n); break;
             }
             Stm.Progress((int)n, (int)n);
@@ -81,8 +82,8 @@ internal unsafe partial class Module1
         return model;
     }
 
-    /// <summary>A material chunk: sub-chunks NAME, OPTA..OPTE, VALU, PARM and MAP0..MAP3 (the four maps' file names; their textures are loaded).</summary>
-    internal static void StmLoaderFromStm_ReadMaterial(SeleneTool.STM.CLoaderFromSTM* _this, byte* pData, uint Size)
+    /// <summary>A material chunk: sub-chunks NAME, OPTA..OPTE, VALU, PARM and MAP0..MAP3 (the four maps' file names; their textures are loaded, a relative name from Folder).</summary>
+    internal static void StmLoaderFromStm_ReadMaterial(SeleneTool.STM.CLoaderFromSTM* _this, byte* pData, uint Size, string Folder)
     {
         var m = (SeleneTool.STM.CMaterial*)@new((uint)sizeof(SeleneTool.STM.CMaterial));
         List_Add((byte*)*(int*)_this + 96, m);
@@ -97,7 +98,11 @@ internal unsafe partial class Module1
             else if (id - STM_MAP0 < 4u)
             {
                 StmFile_ReadText((sbyte*)m + 392 + (id - STM_MAP0) * 260, p, n);
-                StmMaterial_LoadMap(m, (int)(id - STM_MAP0), (sbyte*)m + 392 + (id - STM_MAP0) * 260);
+                fixed (byte* f = Encoding.UTF8.GetBytes(Path.Combine(Folder, new string((sbyte*)m + 392 + (id - STM_MAP0) * 260)) + "\0"))
+                {
+                    StmMaterial_LoadMap(m, (int)(id - STM_MAP0), (sbyte*)f);
+                }
+                StmFile_ReadText((sbyte*)m + 392 + (id - STM_MAP0) * 260, p, n);   // the name as the file wrote it
             }
             else if (n >= (id == STM_PARM ? 8u : 4u))
             {

@@ -27,10 +27,10 @@ namespace Selene.Tool.NET.Tests
             .. C("FRAM", I(1, -1, -1, -1, 2, -1, -1, -1, 0), F(0, 0, 0, 2, 1, 1)),
             .. C("FRAM", I(-1, -1, -1, -1, -1, -1, -1, -1, 0), F(0, 0, 0, 1, 1, 1)),
             .. C("FRAM", I(-1, -1, -1, -1, -1, -1, -1, -1, 0), F(1, 0, 0, 2, 1, 1)),
-            .. C("XFRM", I(-1, -1, -1, -1, -1, -1, -1, -1, 5), F(0, 0, 0, 2, 1, 1)),
-            .. C("MTRL", C("NAME", T("stone")), C("OPTA", I(1)), C("VALU", I(7)), C("PARM", I(0), F(0.5f)), C("MAP0", T("none.tga"))),
+            .. C("XFRM", I(-1, -1, -1, -1, -1, -1, -1, -1, 5), F(-0.3f, 0.1f, 0, 2, 1, 1)),
+            .. C("MTRL", C("NAME", T("stone")), C("OPTA", I(1)), C("VALU", I(7)), C("PARM", I(0), F(0.5f)), C("MAP0", T("t.tga"))),
             .. C("MTRL", C("NAME", T("grass"))),
-            .. C("MESH", I(0), C("V_PC", V(0, 0), V(1, 0), V(0, 1)), C("V_N", F(0, 0, 1, 0, 0, 1, 0, 0, 1)), C("V_UV", F(0, 0, 1, 0, 0, 1)), C("IDX2", [0, 0, 1, 0, 2, 0]), C("OBB", F(0, 0, 0, 1, 1, 0)), C("REND", I(0, 0, 3, 0, 1))),
+            .. C("MESH", I(0), C("V_PC", V(0, 0), V(1, 0), V(0, 1)), C("V_N", F(0, 0, 1, 0, 0, 1, 0, 0, 1)), C("V_UV", F(0, 0, 1, 0, 0, 1)), C("IDX2", [0, 0, 1, 0, 2, 0]), C("OBB", F(0.2f, -0.3f, 0.1f, 1, 1, 0)), C("REND", I(0, 0, 3, 0, 1))),
             .. C("MESH", I(0), C("V_PC", V(0, 0), V(1, 0), V(1, 1), V(0, 1)), C("IDX4", I(0, 1, 2, 0, 2, 3)), C("OBB", F(0, 0, 0, 1, 1, 0)), C("REND", I(1, 0, 4, 0, 1), I(0, 0, 4, 1, 1))),
             .. C("COLL", C("C_AT", I(0, 0, 1)), C("C_FC", I(0, 1, 2), F(0, 0, 1, 0), I(0)), C("C_VX", F(0, 0, 0, 0, 0, 1), I(0), F(1, 0, 0, 0, 0, 1), I(0), F(0, 1, 0, 0, 0, 1), I(0)))];
 
@@ -64,7 +64,7 @@ namespace Selene.Tool.NET.Tests
             Assert.Equal((3, 3, 1, 1), (*(int*)At(h, 76), *(int*)At(h, 28), *(int*)At(h, 92), *(int*)At(h, 124)));
             Assert.Equal(5, *(int*)At((ulong)*(int*)At(h, 84), 328));
             Assert.Equal(2f, *(float*)At((ulong)*(int*)At(h, 68), 332 + 136));
-            Assert.Contains(log, l => l.Contains("none.tga"));
+            Assert.Contains(log, l => l.Contains("t.tga"));
             Assert.Equal((File0.Length, File0.Length), all.Last());
             Model.Release(h);
         }
@@ -147,7 +147,8 @@ namespace Selene.Tool.NET.Tests
         {
             byte[] tga = [0, 0, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 1, 0, 32, 0x28, 9, 9, 9, 255];
             string file = Write("t.tga", tga);
-            ulong h = Model.LoadFromSTM(Write("a.stm", File0)), m = Material.GetHandle(h, 1);
+            ulong h = Model.LoadFromSTM(Write("a.stm", File0)), m = Material.GetHandle(h, 1), m0 = Material.GetHandle(h, 0);
+            Assert.Equal((true, "t.tga"), (*(int*)At(m0, 292) != 0, new string((sbyte*)At(m0, 392))));   // MAP0's relative name, found beside the .stm
             Material.LoadDiffuseMap(m, file);
             Material.LoadSpecularMap(m, file);
             Material.LoadNormalMap(m, file);
