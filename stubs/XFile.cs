@@ -42,7 +42,7 @@ internal sealed class XFileData
         {
             bytes = File.ReadAllBytes(FileName.Replace('\\', '/'));
         }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or ArgumentException)
         {
             throw new InvalidDataException($"cannot open {FileName}");
         }

@@ -170,6 +170,7 @@ AnimationSet Walk {
 
         [Theory]
         [InlineData("nothing.x", null, "cannot open")]
+        [InlineData("", null, "cannot open ")]
         [InlineData("bin.x", "xof 0303bin 0032 xx", "only text .x files")]
         [InlineData("open.x", "xof 0303txt 0032\nFrame A { FrameTransformMatrix { 1;2;3; }", "unexpected end of file")]
         [InlineData("short.x", "xof 0303txt 0032\nFrame A { FrameTransformMatrix { 1;2;3; } }", "too few values")]
@@ -180,7 +181,7 @@ AnimationSet Walk {
             {
                 File.WriteAllText(Path.Combine(dir, name), text);
             }
-            Assert.Equal(0ul, Model.LoadFromX(Path.Combine(dir, name), false));
+            Assert.Equal(0ul, Model.LoadFromX(name == "" ? "" : Path.Combine(dir, name), false));
             Assert.Contains(log, l => l.StartsWith("error:") && l.Contains(error));
         }
     }
