@@ -100,7 +100,7 @@ internal unsafe partial class Module1
                 StmFile_ReadText((sbyte*)m + 392 + (id - STM_MAP0) * 260, p, n);
                 fixed (byte* f = Encoding.UTF8.GetBytes(Path.Combine(Folder, new string((sbyte*)m + 392 + (id - STM_MAP0) * 260)) + "\0"))
                 {
-                    StmMaterial_LoadMap(m, (int)(id - STM_MAP0), (sbyte*)f);
+                    StmMaterial_LoadMap((ulong)m, (int)(id - STM_MAP0), (sbyte*)f);
                 }
                 StmFile_ReadText((sbyte*)m + 392 + (id - STM_MAP0) * 260, p, n);   // the name as the file wrote it
             }
@@ -431,42 +431,18 @@ internal unsafe partial class Module1
     }
 
     /// <summary>Map No (0 diffuse, 1 specular, 2 normal, 3 cube environment): the file name into its slot and the texture loaded; a Logout line when it cannot be read.</summary>
-    static void StmMaterial_LoadMap(SeleneTool.STM.CMaterial* _this, int No, sbyte* pFileName)
+    static void StmMaterial_LoadMap(ulong hMaterial, int No, sbyte* pFileName)
     {
-        if (!Texture_LoadSlot((int*)((nint)_this + 292 + No * 4), (sbyte*)((nint)_this + 392 + No * 260), pFileName, No == 3))
+        if (hMaterial != 0 && !Texture_LoadSlot((int*)((nint)hMaterial + 292 + No * 4), (sbyte*)((nint)hMaterial + 392 + No * 260), pFileName, No == 3))
         {
             Stm.Logout($"STM: cannot read the map {new string(pFileName)}");
         }
     }
 
-    internal static void afk(ulong hMaterial, sbyte* pFileName)
-    {
-        if (hMaterial != 0)
-        {
-            StmMaterial_LoadMap((SeleneTool.STM.CMaterial*)(int)hMaterial, 0, pFileName);
-        }
-    }
-    internal static void afn(ulong hMaterial, sbyte* pFileName)
-    {
-        if (hMaterial != 0)
-        {
-            StmMaterial_LoadMap((SeleneTool.STM.CMaterial*)(int)hMaterial, 1, pFileName);
-        }
-    }
-    internal static void afq(ulong hMaterial, sbyte* pFileName)
-    {
-        if (hMaterial != 0)
-        {
-            StmMaterial_LoadMap((SeleneTool.STM.CMaterial*)(int)hMaterial, 2, pFileName);
-        }
-    }
-    internal static void aft(ulong hMaterial, sbyte* pFileName)
-    {
-        if (hMaterial != 0)
-        {
-            StmMaterial_LoadMap((SeleneTool.STM.CMaterial*)(int)hMaterial, 3, pFileName);
-        }
-    }
+    internal static void afk(ulong hMaterial, sbyte* pFileName) => StmMaterial_LoadMap(hMaterial, 0, pFileName);
+    internal static void afn(ulong hMaterial, sbyte* pFileName) => StmMaterial_LoadMap(hMaterial, 1, pFileName);
+    internal static void afq(ulong hMaterial, sbyte* pFileName) => StmMaterial_LoadMap(hMaterial, 2, pFileName);
+    internal static void aft(ulong hMaterial, sbyte* pFileName) => StmMaterial_LoadMap(hMaterial, 3, pFileName);
 
     internal static SeleneTool.STM.CFrame* arh(SeleneTool.STM.CFrame* _this)
     {
