@@ -65,8 +65,7 @@ internal unsafe partial class Module1
         }
         IDirect3DDevice9_Clear(ji, 0xFF404040u);
         IDirect3DDevice9_BeginScene(ji);
-        D3DXMATRIX m;
-        D3DX_Set(&m, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
+        D3DXMATRIX m = Smf_Identity();
         IDirect3DDevice9_SetTransform(ji, D3DTS_WORLD, &m);
         float cy = MathF.Cos(il), sy = MathF.Sin(il), cp = MathF.Cos(im), sp = MathF.Sin(im);
         D3DXVECTOR3 at = Renderer_Target;
