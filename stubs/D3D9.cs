@@ -31,7 +31,7 @@ internal struct IDirect3DTexture9 { }
 internal struct IDirect3DCubeTexture9 { }
 internal struct IDirect3DVertexBuffer9 { }
 internal struct tagPALETTEENTRY { }
-internal struct _D3DXIMAGE_INFO { public uint Width, Height, Depth, MipLevels; }
+internal struct _D3DXIMAGE_INFO { }
 internal struct D3DXVECTOR2 { public float x, y; }
 internal struct D3DXVECTOR3 { public float x, y, z; }
 internal struct D3DXVECTOR4 { public float x, y, z, w; }
@@ -45,7 +45,7 @@ internal enum _D3DPOOL { D3DPOOL_DEFAULT = 0, D3DPOOL_MANAGED = 1 }
 internal unsafe partial class Module1
 {
     public const int D3D_OK = 0, D3DERR_INVALIDCALL = unchecked((int)0x8876086C), D3DXERR_INVALIDDATA = unchecked((int)0x88760B59);
-    public const uint D3DPT_POINTLIST = 1, D3DPT_LINELIST = 2, D3DPT_LINESTRIP = 3, D3DPT_TRIANGLELIST = 4;
+    public const uint D3DPT_LINELIST = 2, D3DPT_TRIANGLELIST = 4;
     public const uint D3DFVF_XYZ = 0x002, D3DFVF_XYZRHW = 0x004, D3DFVF_NORMAL = 0x010, D3DFVF_DIFFUSE = 0x040, D3DFVF_TEX1 = 0x100;
     public const uint D3DTS_VIEW = 2, D3DTS_PROJECTION = 3, D3DTS_WORLD = 256;
     public const uint D3DRS_FILLMODE = 8, D3DRS_TEXTUREFACTOR = 60, D3DFILL_WIREFRAME = 2, D3DFILL_SOLID = 3;
@@ -236,10 +236,6 @@ internal unsafe partial class Module1
         }
         var tex = D3D_NewTexture((uint)img.Width, (uint)img.Height, 1);
         D3D_CopyPixels(img.Data, img.Width, 0, img.Width, img.Height, (byte*)*(int*)((byte*)tex + 8));
-        if (p11 != null)
-        {
-            *p11 = new _D3DXIMAGE_INFO { Width = (uint)img.Width, Height = (uint)img.Height, Depth = 1, MipLevels = 1 };
-        }
         *p13 = tex;
         return D3D_OK;
     }

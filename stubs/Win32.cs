@@ -88,14 +88,12 @@ internal unsafe partial class Module1
         Thread.Sleep((int)p0);
     }
 
-    /// <summary>p1: GENERIC_READ 0x80000000 / GENERIC_WRITE 0x40000000; p4: CREATE_ALWAYS 2, OPEN_EXISTING 3. INVALID_HANDLE_VALUE (-1) on failure.</summary>
+    /// <summary>p1: GENERIC_READ 0x80000000 or GENERIC_WRITE 0x40000000; p4: CREATE_ALWAYS 2 or OPEN_EXISTING 3. INVALID_HANDLE_VALUE (-1) on failure.</summary>
     public static void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6)
     {
         try
         {
-            var mode = p4 switch { 1 => FileMode.CreateNew, 2 => FileMode.Create, 3 => FileMode.Open, 4 => FileMode.OpenOrCreate, _ => FileMode.Truncate };
-            var access = (p1 & 0x40000000) != 0 ? ((p1 & 0x80000000) != 0 ? FileAccess.ReadWrite : FileAccess.Write) : FileAccess.Read;
-            var stream = new FileStream(new string(p0).Replace('\\', '/'), mode, access, FileShare.ReadWrite);
+            var stream = new FileStream(new string(p0).Replace('\\', '/'), p4 == 2 ? FileMode.Create : FileMode.Open, (p1 & 0x40000000) != 0 ? FileAccess.Write : FileAccess.Read, FileShare.ReadWrite);
             lock (s_Files)
             {
                 s_Files[++s_NextFile] = stream;
@@ -165,10 +163,6 @@ internal unsafe partial class Module1
         if (f == null)
         {
             return uint.MaxValue;
-        }
-        if (p1 != null)
-        {
-            *p1 = (uint)(f.Length >> 32);
         }
         return (uint)f.Length;
     }
