@@ -41,10 +41,13 @@ public static unsafe class SmfEditExample
         if (mtrl != 0)
         {
             Material.SetName(mtrl, "EditedMaterial");
-            Material.LoadDiffuseMap(mtrl, imageFile);
-            Material.LoadSpecularMap(mtrl, imageFile);
-            Material.LoadNormalMap(mtrl, imageFile);
-            Material.LoadCubeEnvMap(mtrl, imageFile);
+            if (imageFile != null)
+            {
+                Material.LoadDiffuseMap(mtrl, imageFile);
+                Material.LoadSpecularMap(mtrl, imageFile);
+                Material.LoadNormalMap(mtrl, imageFile);
+                Material.LoadCubeEnvMap(mtrl, imageFile);
+            }
             for (int slot = 0; slot < 4; slot++)
             {
                 int tex = *(int*)(mtrl + 292 + (ulong)slot * 4);
