@@ -39,13 +39,13 @@ internal unsafe partial class Module1
         throw new OutOfMemoryException("no address range below 2 GB could be reserved for native objects");
     }
 
-    public static void* @new(uint p0)
+    public static void* @new(uint Size)
     {
-        if (p0 == uint.MaxValue)
+        if (Size == uint.MaxValue)
         {
             throw new OutOfMemoryException("bad_alloc");
         }
-        uint size = (p0 + 15u) & ~15u;
+        uint size = (Size + 15u) & ~15u;
         lock (s_ArenaLock)
         {
             byte* block;
@@ -72,38 +72,38 @@ internal unsafe partial class Module1
         }
     }
 
-    public static void delete(void* p0)
+    public static void delete(void* pBlock)
     {
-        if (p0 == null)
+        if (pBlock == null)
         {
             return;
         }
         lock (s_ArenaLock)
         {
-            uint size = *(uint*)((byte*)p0 - 16);
+            uint size = *(uint*)((byte*)pBlock - 16);
             if (!s_FreeBlocks.TryGetValue(size, out var free))
             {
                 s_FreeBlocks[size] = free = new Stack<nint>();
             }
-            free.Push((nint)p0);
+            free.Push((nint)pBlock);
         }
     }
 
     /// <summary>Returns 0, or 34 (ERANGE) with an empty destination when the text does not fit.</summary>
-    public static int strcpy_s(sbyte* p0, uint p1, sbyte* p2)
+    public static int strcpy_s(sbyte* pDst, uint Size, sbyte* pSrc)
     {
         uint i = 0;
-        for (; i < p1; i++)
+        for (; i < Size; i++)
         {
-            p0[i] = p2[i];
-            if (p2[i] == 0)
+            pDst[i] = pSrc[i];
+            if (pSrc[i] == 0)
             {
                 return 0;
             }
         }
-        if (p1 != 0)
+        if (Size != 0)
         {
-            p0[0] = 0;
+            pDst[0] = 0;
         }
         return 34;
     }

@@ -59,7 +59,7 @@ internal unsafe partial class Module1
         }
     }
 
-    public static IDirect3D9* Direct3DCreate9(uint p0)
+    public static IDirect3D9* Direct3DCreate9(uint SdkVersion)
     {
         return (IDirect3D9*)@new(4u);
     }
@@ -188,13 +188,13 @@ internal unsafe partial class Module1
         }
     }
 
-    public static int D3DXCreateTexture(IDirect3DDevice9* p0, uint p1, uint p2, uint p3, uint p4, _D3DFORMAT p5, _D3DPOOL p6, IDirect3DTexture9** p7)
+    public static int D3DXCreateTexture(IDirect3DDevice9* pDevice, uint Width, uint Height, uint MipLevels, uint Usage, _D3DFORMAT Format, _D3DPOOL Pool, IDirect3DTexture9** ppTexture)
     {
-        if (p1 == 0 || p2 == 0)
+        if (Width == 0 || Height == 0)
         {
             return D3DERR_INVALIDCALL;
         }
-        *p7 = D3D_NewTexture(p1, p2, 1);
+        *ppTexture = D3D_NewTexture(Width, Height, 1);
         return D3D_OK;
     }
 
@@ -227,16 +227,16 @@ internal unsafe partial class Module1
         }
     }
 
-    public static int D3DXCreateTextureFromFileExA(IDirect3DDevice9* p0, sbyte* p1, uint p2, uint p3, uint p4, uint p5, _D3DFORMAT p6, _D3DPOOL p7, uint p8, uint p9, uint p10, _D3DXIMAGE_INFO* p11, tagPALETTEENTRY* p12, IDirect3DTexture9** p13)
+    public static int D3DXCreateTextureFromFileExA(IDirect3DDevice9* pDevice, sbyte* pFileName, uint Width, uint Height, uint MipLevels, uint Usage, _D3DFORMAT Format, _D3DPOOL Pool, uint Filter, uint MipFilter, uint ColorKey, _D3DXIMAGE_INFO* pInfo, tagPALETTEENTRY* pPalette, IDirect3DTexture9** ppTexture)
     {
-        var img = D3D_ReadImage(p1);
+        var img = D3D_ReadImage(pFileName);
         if (img == null)
         {
             return D3DXERR_INVALIDDATA;
         }
         var tex = D3D_NewTexture((uint)img.Width, (uint)img.Height, 1);
         D3D_CopyPixels(img.Data, img.Width, 0, img.Width, img.Height, (byte*)*(int*)((byte*)tex + 8));
-        *p13 = tex;
+        *ppTexture = tex;
         return D3D_OK;
     }
 
@@ -244,9 +244,9 @@ internal unsafe partial class Module1
     /// A cube from one image: six square faces side by side (+X -X +Y -Y +Z -Z) when the image is
     /// six times as wide as high, else the whole image on every face.
     /// </summary>
-    public static int D3DXCreateCubeTextureFromFileExA(IDirect3DDevice9* p0, sbyte* p1, uint p2, uint p3, uint p4, _D3DFORMAT p5, _D3DPOOL p6, uint p7, uint p8, uint p9, _D3DXIMAGE_INFO* p10, tagPALETTEENTRY* p11, IDirect3DCubeTexture9** p12)
+    public static int D3DXCreateCubeTextureFromFileExA(IDirect3DDevice9* pDevice, sbyte* pFileName, uint Size, uint MipLevels, uint Usage, _D3DFORMAT Format, _D3DPOOL Pool, uint Filter, uint MipFilter, uint ColorKey, _D3DXIMAGE_INFO* pInfo, tagPALETTEENTRY* pPalette, IDirect3DCubeTexture9** ppCubeTexture)
     {
-        var img = D3D_ReadImage(p1);
+        var img = D3D_ReadImage(pFileName);
         if (img == null)
         {
             return D3DXERR_INVALIDDATA;
@@ -259,7 +259,7 @@ internal unsafe partial class Module1
         {
             D3D_CopyPixels(img.Data, img.Width, strip ? face * w : 0, w, img.Height, pixels + face * w * img.Height * 4);
         }
-        *p12 = (IDirect3DCubeTexture9*)tex;
+        *ppCubeTexture = (IDirect3DCubeTexture9*)tex;
         return D3D_OK;
     }
 }

@@ -12,13 +12,13 @@ internal struct ID3DXFont { }
 internal unsafe partial class Module1
 {
     /// <summary>Writes the texture's first face as a TGA, rows from the top; D3DERR_INVALIDCALL for other formats or an unwritable file.</summary>
-    public static int D3DXSaveTextureToFileA(sbyte* p0, _D3DXIMAGE_FILEFORMAT p1, IDirect3DBaseTexture9* p2, tagPALETTEENTRY* p3)
+    public static int D3DXSaveTextureToFileA(sbyte* pFileName, _D3DXIMAGE_FILEFORMAT Format, IDirect3DBaseTexture9* pTexture, tagPALETTEENTRY* pPalette)
     {
-        if (p1 != _D3DXIMAGE_FILEFORMAT.D3DXIFF_TGA)
+        if (Format != _D3DXIMAGE_FILEFORMAT.D3DXIFF_TGA)
         {
             return D3DERR_INVALIDCALL;
         }
-        int w = *(int*)p2, h = *((int*)p2 + 1);
+        int w = *(int*)pTexture, h = *((int*)pTexture + 1);
         byte[] file = new byte[18 + w * h * 4];
         file[2] = 2;    // uncompressed true colour
         file[12] = (byte)w;
@@ -27,10 +27,10 @@ internal unsafe partial class Module1
         file[15] = (byte)(h >> 8);
         file[16] = 32;
         file[17] = 0x28;    // 8 alpha bits, origin top left
-        new ReadOnlySpan<byte>((void*)*((int*)p2 + 2), w * h * 4).CopyTo(file.AsSpan(18));
+        new ReadOnlySpan<byte>((void*)*((int*)pTexture + 2), w * h * 4).CopyTo(file.AsSpan(18));
         try
         {
-            File.WriteAllBytes(new string(p0).Replace('\\', '/'), file);
+            File.WriteAllBytes(new string(pFileName).Replace('\\', '/'), file);
             return D3D_OK;
         }
         catch (Exception)
@@ -40,16 +40,17 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// p0 (dst, same size as p1) gets the normal map of p1's heights: a height is the mean of the
-    /// channels in p4 (1 red, 2 blue, 4 green, 8 alpha; 16 luminance = red, green, blue) over 255.
-    /// Each texel's normal is normalize(-dh/dx * p5, -dh/dy * p5, 1) from central differences
-    /// (one-sided at the edges, y down the rows), stored as BGR = (n + 1) / 2 * 255, alpha 255.
+    /// pTexture (same size as pSrcTexture) gets the normal map of pSrcTexture's heights: a height is
+    /// the mean of the channels in Channel (1 red, 2 blue, 4 green, 8 alpha; 16 luminance = red,
+    /// green, blue) over 255. Each texel's normal is normalize(-dh/dx * Amplitude, -dh/dy *
+    /// Amplitude, 1) from central differences (one-sided at the edges, y down the rows), stored as
+    /// BGR = (n + 1) / 2 * 255, alpha 255.
     /// </summary>
-    public static int D3DXComputeNormalMap(IDirect3DTexture9* p0, IDirect3DTexture9* p1, tagPALETTEENTRY* p2, uint p3, uint p4, float p5)
+    public static int D3DXComputeNormalMap(IDirect3DTexture9* pTexture, IDirect3DTexture9* pSrcTexture, tagPALETTEENTRY* pSrcPalette, uint Flags, uint Channel, float Amplitude)
     {
-        int w = *(int*)p1, h = *((int*)p1 + 1);
-        byte* src = (byte*)*((int*)p1 + 2), dst = (byte*)*((int*)p0 + 2);
-        uint mask = (p4 & 16u) != 0 ? 7u : p4;
+        int w = *(int*)pSrcTexture, h = *((int*)pSrcTexture + 1);
+        byte* src = (byte*)*((int*)pSrcTexture + 2), dst = (byte*)*((int*)pTexture + 2);
+        uint mask = (Channel & 16u) != 0 ? 7u : Channel;
         float[] height = new float[w * h];
         for (int i = 0; i < w * h; i++)
         {
@@ -72,7 +73,7 @@ internal unsafe partial class Module1
                 int x0 = Math.Max(x - 1, 0), x1 = Math.Min(x + 1, w - 1), y0 = Math.Max(y - 1, 0), y1 = Math.Min(y + 1, h - 1);
                 float dx = x1 > x0 ? (height[y * w + x1] - height[y * w + x0]) / (x1 - x0) : 0f;
                 float dy = y1 > y0 ? (height[y1 * w + x] - height[y0 * w + x]) / (y1 - y0) : 0f;
-                D3DXVECTOR3 nrm = new() { x = -dx * p5, y = -dy * p5, z = 1f };
+                D3DXVECTOR3 nrm = new() { x = -dx * Amplitude, y = -dy * Amplitude, z = 1f };
                 D3DXVec3Normalize(&nrm, &nrm);
                 byte* d = dst + (y * w + x) * 4;
                 d[2] = (byte)((nrm.x + 1f) * 127.5f + 0.5f);
@@ -84,13 +85,13 @@ internal unsafe partial class Module1
         return D3D_OK;
     }
 
-    /// <summary>p1 height, p10 face name; the rest (width, weight, mip levels, italic, charset, precision, quality, pitch) is kept nowhere.</summary>
-    public static int D3DXCreateFontA(IDirect3DDevice9* p0, int p1, uint p2, uint p3, uint p4, int p5, uint p6, uint p7, uint p8, uint p9, sbyte* p10, ID3DXFont** p11)
+    /// <summary>Keeps the device and Height; the other values are kept nowhere.</summary>
+    public static int D3DXCreateFontA(IDirect3DDevice9* pDevice, int Height, uint Width, uint Weight, uint MipLevels, int Italic, uint CharSet, uint OutputPrecision, uint Quality, uint PitchAndFamily, sbyte* pFaceName, ID3DXFont** ppFont)
     {
         int* font = (int*)@new(8u);
-        font[0] = (int)p0;
-        font[1] = p1;
-        *p11 = (ID3DXFont*)font;
+        font[0] = (int)pDevice;
+        font[1] = Height;
+        *ppFont = (ID3DXFont*)font;
         return D3D_OK;
     }
 

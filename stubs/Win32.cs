@@ -39,41 +39,41 @@ internal unsafe partial class Module1
     static readonly Dictionary<int, FileStream> s_Files = new();
     static int s_NextFile = 0x100;
 
-    public static short GetKeyState(int p0)
+    public static short GetKeyState(int VirtualKey)
     {
-        return (short)(Stubs.Win32.Keys[p0 & 255] ? -128 : 0);
+        return (short)(Stubs.Win32.Keys[VirtualKey & 255] ? -128 : 0);
     }
 
-    public static int GetClientRect(HWND__* p0, tagRECT* p1)
+    public static int GetClientRect(HWND__* hWnd, tagRECT* pRect)
     {
-        if (!Stubs.Win32.Windows.TryGetValue((int)p0, out var size))
+        if (!Stubs.Win32.Windows.TryGetValue((int)hWnd, out var size))
         {
             return 0;
         }
-        *p1 = new tagRECT { right = size.Width, bottom = size.Height };
+        *pRect = new tagRECT { right = size.Width, bottom = size.Height };
         return 1;
     }
 
-    public static int QueryPerformanceFrequency(_LARGE_INTEGER* p0)
+    public static int QueryPerformanceFrequency(_LARGE_INTEGER* pFrequency)
     {
-        p0->QuadPart = Stopwatch.Frequency;
+        pFrequency->QuadPart = Stopwatch.Frequency;
         return 1;
     }
 
-    public static int QueryPerformanceCounter(_LARGE_INTEGER* p0)
+    public static int QueryPerformanceCounter(_LARGE_INTEGER* pCount)
     {
-        p0->QuadPart = Stopwatch.GetTimestamp();
+        pCount->QuadPart = Stopwatch.GetTimestamp();
         return 1;
     }
 
-    public static uint timeBeginPeriod(uint p0)
+    public static uint timeBeginPeriod(uint Period)
     {
         Stubs.Win32.TimerPeriods++;
         return 0;
     }
 
     /// <summary>97 (TIMERR_NOCANDO) when no timeBeginPeriod is left to match.</summary>
-    public static uint timeEndPeriod(uint p0)
+    public static uint timeEndPeriod(uint Period)
     {
         if (Stubs.Win32.TimerPeriods == 0)
         {
@@ -83,17 +83,17 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    public static void Sleep(uint p0)
+    public static void Sleep(uint Milliseconds)
     {
-        Thread.Sleep((int)p0);
+        Thread.Sleep((int)Milliseconds);
     }
 
-    /// <summary>p1: GENERIC_READ 0x80000000 or GENERIC_WRITE 0x40000000; p4: CREATE_ALWAYS 2 or OPEN_EXISTING 3. INVALID_HANDLE_VALUE (-1) on failure.</summary>
-    public static void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6)
+    /// <summary>Access: GENERIC_READ 0x80000000 or GENERIC_WRITE 0x40000000; Creation: CREATE_ALWAYS 2 or OPEN_EXISTING 3. INVALID_HANDLE_VALUE (-1) on failure.</summary>
+    public static void* CreateFileA(sbyte* pFileName, uint Access, uint ShareMode, _SECURITY_ATTRIBUTES* pSecurity, uint Creation, uint Flags, void* hTemplate)
     {
         try
         {
-            var stream = new FileStream(new string(p0).Replace('\\', '/'), p4 == 2 ? FileMode.Create : FileMode.Open, (p1 & 0x40000000) != 0 ? FileAccess.Write : FileAccess.Read, FileShare.ReadWrite);
+            var stream = new FileStream(new string(pFileName).Replace('\\', '/'), Creation == 2 ? FileMode.Create : FileMode.Open, (Access & 0x40000000) != 0 ? FileAccess.Write : FileAccess.Read, FileShare.ReadWrite);
             lock (s_Files)
             {
                 s_Files[++s_NextFile] = stream;
@@ -106,49 +106,49 @@ internal unsafe partial class Module1
         }
     }
 
-    static FileStream File_Get(void* h)
+    static FileStream File_Get(void* hFile)
     {
         lock (s_Files)
         {
-            return s_Files.TryGetValue((int)h, out var f) ? f : null;
+            return s_Files.TryGetValue((int)hFile, out var f) ? f : null;
         }
     }
 
-    public static int ReadFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4)
+    public static int ReadFile(void* hFile, void* pBuffer, uint Size, uint* pDone, _OVERLAPPED* pOverlapped)
     {
-        var f = File_Get(p0);
+        var f = File_Get(hFile);
         if (f == null || !f.CanRead)
         {
             return 0;
         }
-        int n = f.Read(new Span<byte>(p1, (int)p2));
-        if (p3 != null)
+        int n = f.Read(new Span<byte>(pBuffer, (int)Size));
+        if (pDone != null)
         {
-            *p3 = (uint)n;
+            *pDone = (uint)n;
         }
         return 1;
     }
 
-    public static int WriteFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4)
+    public static int WriteFile(void* hFile, void* pBuffer, uint Size, uint* pDone, _OVERLAPPED* pOverlapped)
     {
-        var f = File_Get(p0);
+        var f = File_Get(hFile);
         if (f == null || !f.CanWrite)
         {
             return 0;
         }
-        f.Write(new ReadOnlySpan<byte>(p1, (int)p2));
-        if (p3 != null)
+        f.Write(new ReadOnlySpan<byte>(pBuffer, (int)Size));
+        if (pDone != null)
         {
-            *p3 = p2;
+            *pDone = Size;
         }
         return 1;
     }
 
-    public static int CloseHandle(void* p0)
+    public static int CloseHandle(void* hObject)
     {
         lock (s_Files)
         {
-            if (!s_Files.Remove((int)p0, out var f))
+            if (!s_Files.Remove((int)hObject, out var f))
             {
                 return 0;
             }
@@ -157,9 +157,9 @@ internal unsafe partial class Module1
         }
     }
 
-    public static uint GetFileSize(void* p0, uint* p1)
+    public static uint GetFileSize(void* hFile, uint* pSizeHigh)
     {
-        var f = File_Get(p0);
+        var f = File_Get(hFile);
         if (f == null)
         {
             return uint.MaxValue;
@@ -167,14 +167,14 @@ internal unsafe partial class Module1
         return (uint)f.Length;
     }
 
-    /// <summary>p3: FILE_BEGIN 0, FILE_CURRENT 1, FILE_END 2. The new position, or INVALID_SET_FILE_POINTER.</summary>
-    public static uint SetFilePointer(void* p0, int p1, int* p2, uint p3)
+    /// <summary>Method: FILE_BEGIN 0, FILE_CURRENT 1, FILE_END 2. The new position, or INVALID_SET_FILE_POINTER.</summary>
+    public static uint SetFilePointer(void* hFile, int Distance, int* pDistanceHigh, uint Method)
     {
-        var f = File_Get(p0);
+        var f = File_Get(hFile);
         if (f == null)
         {
             return uint.MaxValue;
         }
-        return (uint)f.Seek(p1, (SeekOrigin)p3);
+        return (uint)f.Seek(Distance, (SeekOrigin)Method);
     }
 }
