@@ -94,7 +94,7 @@ namespace SeleneTool.SMF
     /// <summary>
     /// +292 material list, +308 bone count, +312 bone offset matrices (40 x 64), +2872 bone names
     /// char[64], +5432 bone frame indices, +5593 option, +5596 vertex count, +5600 face count,
-    /// +5604 _MyOBB, +5768 CCollision, +6084 vertices (SMF_VERTEX_SIZE each: position, normal,
+    /// +5604 _MyOBB, +5768 CCollision, +6084 vertices (52 bytes each: position, normal,
     /// texture coordinates, four bone weights, four bone indices), +6088 indices (three per face),
     /// +6092 material index per face.
     /// </summary>
