@@ -12,7 +12,7 @@ internal unsafe partial class Module1
     static long Timer_LastCount;
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool air()
+    internal static bool Timer_Initialize()
     {
         _LARGE_INTEGER freq;
         QueryPerformanceFrequency(&freq);
@@ -23,7 +23,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>Waits out what is left of the 1/FrameRate frame since the last call and returns how many frames passed (at least 1).</summary>
-    internal static uint aiv(uint FrameRate)
+    internal static uint Timer_FrameControl(uint FrameRate)
     {
         long frame = (long)(GetTimeFrequency() / FrameRate);
         _LARGE_INTEGER now;
@@ -167,8 +167,8 @@ internal unsafe partial class Module1
         *pSlot = 0;
         void* tex = null;
         int hr = IsCube
-            ? D3DXCreateCubeTextureFromFileExA(ji, pFileName, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DCubeTexture9**)&tex)
-            : D3DXCreateTextureFromFileExA(ji, pFileName, 0u, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DTexture9**)&tex);
+            ? D3DXCreateCubeTextureFromFileExA(Renderer_Device, pFileName, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DCubeTexture9**)&tex)
+            : D3DXCreateTextureFromFileExA(Renderer_Device, pFileName, 0u, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_UNKNOWN, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, (IDirect3DTexture9**)&tex);
         *pSlot = (int)tex;
         return hr == D3D_OK;
     }

@@ -6,17 +6,18 @@ using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
 {
-    /// <summary>ji the device, id true while it exists; camera: il yaw, im pitch, io distance, ip zoom step; jn 2*pi.</summary>
-    internal static IDirect3DDevice9* ji;
-    internal static bool id;
-    internal static float il, im, io = 10f, ip = 10f, jn = 6.2831855f;
-    /// <summary>The point the camera orbits, moved by ahs.</summary>
+    internal static IDirect3DDevice9* Renderer_Device;
+    /// <summary>True while Renderer_Device exists.</summary>
+    internal static bool Renderer_HasDevice;
+    /// <summary>Camera: il yaw, im pitch, io distance, ip zoom step; jn 2*pi.</summary>
+    internal static float il, im, io = 10f, ip = 10f, jn = MathF.Tau;
+    /// <summary>The point the camera orbits, moved by CameraPan.</summary>
     internal static D3DXVECTOR3 Renderer_Target;
     static IDirect3D9* Renderer_D3D;
     static ID3DXFont* Renderer_Font;
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool agg(int hWnd)
+    internal static bool Renderer_Initialize(int hWnd)
     {
         IDirect3D9* d3d = Direct3DCreate9(32u);
         IDirect3DDevice9* dev;
@@ -32,24 +33,24 @@ internal unsafe partial class Module1
         }
         Renderer_D3D = d3d;
         Renderer_Font = font;
-        ji = dev;
-        id = true;
+        Renderer_Device = dev;
+        Renderer_HasDevice = true;
         return true;
     }
 
-    internal static void agh()
+    internal static void Renderer_Uninitialize()
     {
-        if (!id)
+        if (!Renderer_HasDevice)
         {
             return;
         }
         ID3DXFont_Release(Renderer_Font);
-        IDirect3DDevice9_Release(ji);
+        IDirect3DDevice9_Release(Renderer_Device);
         IDirect3D9_Release(Renderer_D3D);
         Renderer_Font = null;
-        ji = null;
+        Renderer_Device = null;
         Renderer_D3D = null;
-        id = false;
+        Renderer_HasDevice = false;
     }
 
     /// <summary>
@@ -57,42 +58,42 @@ internal unsafe partial class Module1
     /// distance io from the target, turned il about Y and raised im; a 45 degree projection with
     /// the window's aspect.
     /// </summary>
-    internal static void agq(int hWnd)
+    internal static void Renderer_Begin(int hWnd)
     {
-        if (!id)
+        if (!Renderer_HasDevice)
         {
             return;
         }
-        IDirect3DDevice9_Clear(ji, 0xFF404040u);
-        IDirect3DDevice9_BeginScene(ji);
+        IDirect3DDevice9_Clear(Renderer_Device, 0xFF404040u);
+        IDirect3DDevice9_BeginScene(Renderer_Device);
         D3DXMATRIX m = Smf_Identity();
-        IDirect3DDevice9_SetTransform(ji, D3DTS_WORLD, &m);
+        IDirect3DDevice9_SetTransform(Renderer_Device, D3DTS_WORLD, &m);
         float cy = MathF.Cos(il), sy = MathF.Sin(il), cp = MathF.Cos(im), sp = MathF.Sin(im);
         D3DXVECTOR3 at = Renderer_Target;
         D3DXVECTOR3 eye = new() { x = at.x - io * sy * cp, y = at.y + io * sp, z = at.z - io * cy * cp };
         // The up vector turns with the pitch, so the view stays defined past 90 degrees.
         D3DXVECTOR3 up = new() { x = sy * sp, y = cp, z = cy * sp };
         D3DXMatrixLookAtLH(&m, &eye, &at, &up);
-        IDirect3DDevice9_SetTransform(ji, D3DTS_VIEW, &m);
+        IDirect3DDevice9_SetTransform(Renderer_Device, D3DTS_VIEW, &m);
         tagRECT rc;
         GetClientRect((HWND__*)hWnd, &rc);
         D3DXMatrixPerspectiveFovLH(&m, MathF.PI / 4f, (float)rc.right / rc.bottom, io / 100f, io * 100f);
-        IDirect3DDevice9_SetTransform(ji, D3DTS_PROJECTION, &m);
+        IDirect3DDevice9_SetTransform(Renderer_Device, D3DTS_PROJECTION, &m);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool agt()
+    internal static bool Renderer_Refresh()
     {
-        if (!id)
+        if (!Renderer_HasDevice)
         {
             return false;
         }
-        IDirect3DDevice9_EndScene(ji);
-        IDirect3DDevice9_Present(ji);
+        IDirect3DDevice9_EndScene(Renderer_Device);
+        IDirect3DDevice9_Present(Renderer_Device);
         return true;
     }
 
-    internal static void agu(int Px, int Py, uint Color, sbyte* pStr)
+    internal static void Renderer_Print(int Px, int Py, uint Color, sbyte* pStr)
     {
         tagRECT rc = new() { left = Px, top = Py, right = Px, bottom = Py };
         ID3DXFont_DrawTextA(Renderer_Font, null, pStr, -1, &rc, 0x100u, Color);
@@ -111,17 +112,17 @@ internal unsafe partial class Module1
     /// <summary>Sets untextured XYZ|DIFFUSE vertices and draws Lines lines of v (nothing for none, or without a device).</summary>
     static void Renderer_DrawLines(float* v, int Lines)
     {
-        if (Lines == 0 || ji == null)
+        if (Lines == 0 || Renderer_Device == null)
         {
             return;
         }
-        IDirect3DDevice9_SetTexture(ji, 0u, null);
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_DIFFUSE);
-        IDirect3DDevice9_DrawPrimitiveUP(ji, D3DPT_LINELIST, (uint)Lines, v, 16u);
+        IDirect3DDevice9_SetTexture(Renderer_Device, 0u, null);
+        IDirect3DDevice9_SetFVF(Renderer_Device, D3DFVF_XYZ | D3DFVF_DIFFUSE);
+        IDirect3DDevice9_DrawPrimitiveUP(Renderer_Device, D3DPT_LINELIST, (uint)Lines, v, 16u);
     }
 
     /// <summary>Grid lines one unit apart from -10 to 10 on the ground plane (42 grey lines), then the X, Y, Z axes (red, green, blue).</summary>
-    internal static void agv()
+    internal static void Renderer_DrawGrid()
     {
         float* v = stackalloc float[42 * 2 * 4];
         int n = 0;
@@ -143,7 +144,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The texture at its own size in the top left corner of the view, as two screen triangles.</summary>
-    internal static void agx(ulong hTex)
+    internal static void Renderer_DrawTexture(ulong hTex)
     {
         if (hTex == 0)
         {
@@ -163,13 +164,13 @@ internal unsafe partial class Module1
             p[4] = corners[i * 2];
             p[5] = corners[i * 2 + 1];
         }
-        IDirect3DDevice9_SetTexture(ji, 0u, (IDirect3DBaseTexture9*)(nint)hTex);
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZRHW | D3DFVF_TEX1);
-        IDirect3DDevice9_DrawPrimitiveUP(ji, D3DPT_TRIANGLELIST, 2u, v, 24u);
+        IDirect3DDevice9_SetTexture(Renderer_Device, 0u, (IDirect3DBaseTexture9*)(nint)hTex);
+        IDirect3DDevice9_SetFVF(Renderer_Device, D3DFVF_XYZRHW | D3DFVF_TEX1);
+        IDirect3DDevice9_DrawPrimitiveUP(Renderer_Device, D3DPT_TRIANGLELIST, 2u, v, 24u);
     }
 
     /// <summary>Pans: moves the target along the view's right and up axes against the mouse move, io/500 per pixel.</summary>
-    internal static void ahs(int MoveX, int MoveY)
+    internal static void CameraPan(int MoveX, int MoveY)
     {
         float cy = MathF.Cos(il), sy = MathF.Sin(il), cp = MathF.Cos(im), sp = MathF.Sin(im);
         float dx = -MoveX * io / 500f, dy = MoveY * io / 500f;
@@ -179,10 +180,10 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The texture in an image file (PNG, BMP, TGA, JPEG), or null when it cannot be read.</summary>
-    internal static IDirect3DTexture9* aic(sbyte* pFileName)
+    internal static IDirect3DTexture9* LoadTexture(sbyte* pFileName)
     {
         IDirect3DTexture9* tex;
-        if (D3DXCreateTextureFromFileExA(ji, pFileName, 0u, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_A8R8G8B8, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, &tex) != D3D_OK)
+        if (D3DXCreateTextureFromFileExA(Renderer_Device, pFileName, 0u, 0u, 1u, 0u, _D3DFORMAT.D3DFMT_A8R8G8B8, _D3DPOOL.D3DPOOL_MANAGED, 1u, 1u, 0u, null, null, &tex) != D3D_OK)
         {
             return null;
         }
@@ -190,10 +191,10 @@ internal unsafe partial class Module1
     }
 
     /// <summary>A new texture of hTex's size holding the normal map of hTex's heights (its luminance), scaled by fHeight.</summary>
-    internal static IDirect3DTexture9* aid(ulong hTex, float fHeight)
+    internal static IDirect3DTexture9* CreateNormal(ulong hTex, float fHeight)
     {
         IDirect3DTexture9* src = (IDirect3DTexture9*)(nint)hTex, dst;
-        if (src == null || D3DXCreateTexture(ji, *(uint*)src, *((uint*)src + 1), 1u, 0u, _D3DFORMAT.D3DFMT_A8R8G8B8, _D3DPOOL.D3DPOOL_MANAGED, &dst) != D3D_OK)
+        if (src == null || D3DXCreateTexture(Renderer_Device, *(uint*)src, *((uint*)src + 1), 1u, 0u, _D3DFORMAT.D3DFMT_A8R8G8B8, _D3DPOOL.D3DPOOL_MANAGED, &dst) != D3D_OK)
         {
             return null;
         }
@@ -205,7 +206,7 @@ internal unsafe partial class Module1
     /// The box's 12 edges as one line list in Color, corners from the matrix at +60 (position
     /// plus or minus each scaled axis). fSize, the model's size, is not needed: the box has its own.
     /// </summary>
-    internal static void aio(SeleneTool.SObbData* pObb, uint Color, float fSize)
+    internal static void Obb_Render(SeleneTool.SObbData* pObb, uint Color, float fSize)
     {
         float* m = (float*)pObb + 15;
         float* c = stackalloc float[24];
@@ -237,7 +238,7 @@ internal unsafe partial class Module1
     /// The collision's face edges as a grey line list, then the edges of the faces whose attribute
     /// is Select as a red one. Normals are not drawn, so fSize is unused.
     /// </summary>
-    internal static void aim(SeleneTool.CCollision* pCollision, float fSize, int Select)
+    internal static void CCollision_Render(SeleneTool.CCollision* pCollision, float fSize, int Select)
     {
         int faces = *(int*)((nint)pCollision + 308);
         byte* face = (byte*)*(int*)((nint)pCollision + 296), vert = (byte*)*(int*)((nint)pCollision + 300);

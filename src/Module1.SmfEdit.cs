@@ -201,11 +201,11 @@ internal unsafe partial class Module1
 
     internal static void apa(SeleneTool.SMF.CModel* _this)
     {
-        if (ji != null)
+        if (Renderer_Device != null)
         {
-            IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_WIREFRAME);
+            IDirect3DDevice9_SetRenderState(Renderer_Device, D3DRS_FILLMODE, D3DFILL_WIREFRAME);
             SmfModel_DrawMeshes(_this);
-            IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_SOLID);
+            IDirect3DDevice9_SetRenderState(Renderer_Device, D3DRS_FILLMODE, D3DFILL_SOLID);
         }
     }
 
@@ -217,11 +217,11 @@ internal unsafe partial class Module1
     /// </summary>
     static void SmfModel_DrawMeshes(SeleneTool.SMF.CModel* _this)
     {
-        if (ji == null)
+        if (Renderer_Device == null)
         {
             return;
         }
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_TEX1);
+        IDirect3DDevice9_SetFVF(Renderer_Device, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_TEX1);
         for (byte* mesh = (byte*)*(int*)((nint)_this + 36); mesh != null; mesh = (byte*)*(int*)(mesh + 8))
         {
             int faces = *(int*)(mesh + 5600);
@@ -251,14 +251,14 @@ internal unsafe partial class Module1
                 {
                     argb = argb << 8 | (uint)(Math.Clamp(((float*)(mtrl + 1612))[(k + 3) % 4], 0f, 1f) * 255f + 0.5f);
                 }
-                IDirect3DDevice9_SetTexture(ji, 0u, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292));
-                IDirect3DDevice9_SetRenderState(ji, D3DRS_TEXTUREFACTOR, argb);
+                IDirect3DDevice9_SetTexture(Renderer_Device, 0u, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292));
+                IDirect3DDevice9_SetRenderState(Renderer_Device, D3DRS_TEXTUREFACTOR, argb);
                 fixed (uint* g = group)
                 {
-                    IDirect3DDevice9_DrawIndexedPrimitiveUP(ji, D3DPT_TRIANGLELIST, 0u, (uint)*(int*)(mesh + 5596), (uint)count, g, D3DFMT_INDEX32, (void*)*(int*)(mesh + 6084), 52u);
+                    IDirect3DDevice9_DrawIndexedPrimitiveUP(Renderer_Device, D3DPT_TRIANGLELIST, 0u, (uint)*(int*)(mesh + 5596), (uint)count, g, D3DFMT_INDEX32, (void*)*(int*)(mesh + 6084), 52u);
                 }
             }
         }
-        IDirect3DDevice9_SetTexture(ji, 0u, null);
+        IDirect3DDevice9_SetTexture(Renderer_Device, 0u, null);
     }
 }

@@ -311,11 +311,11 @@ internal unsafe partial class Module1
     /// <summary>Mode 0: each mesh's REND parts, with their materials' four textures on stages 0-3.</summary>
     internal static void avn(SeleneTool.STM.CModel* _this)
     {
-        if (ji == null)
+        if (Renderer_Device == null)
         {
             return;
         }
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
+        IDirect3DDevice9_SetFVF(Renderer_Device, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
         for (byte* m = (byte*)*(int*)((nint)_this + 52); m != null; m = (byte*)*(int*)(m + 8))
         {
             fixed (byte* v = StmMesh_Vertices(m))
@@ -325,7 +325,7 @@ internal unsafe partial class Module1
                     byte* mtrl = (byte*)adq((ulong)_this, *(int*)(r + 292));
                     for (uint s = 0; s < 4; s++)
                     {
-                        IDirect3DDevice9_SetTexture(ji, s, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292 + s * 4));
+                        IDirect3DDevice9_SetTexture(Renderer_Device, s, mtrl == null ? null : (IDirect3DBaseTexture9*)*(int*)(mtrl + 292 + s * 4));
                     }
                     StmMesh_Draw(m, v, *(uint*)(r + 296), *(uint*)(r + 300), *(uint*)(r + 304), *(uint*)(r + 308));
                 }
@@ -336,13 +336,13 @@ internal unsafe partial class Module1
     /// <summary>Mode 1: every mesh whole in wireframe, untextured.</summary>
     internal static void avo(SeleneTool.STM.CModel* _this)
     {
-        if (ji == null)
+        if (Renderer_Device == null)
         {
             return;
         }
-        IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_WIREFRAME);
-        IDirect3DDevice9_SetTexture(ji, 0, null);
-        IDirect3DDevice9_SetFVF(ji, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
+        IDirect3DDevice9_SetRenderState(Renderer_Device, D3DRS_FILLMODE, D3DFILL_WIREFRAME);
+        IDirect3DDevice9_SetTexture(Renderer_Device, 0, null);
+        IDirect3DDevice9_SetFVF(Renderer_Device, D3DFVF_XYZ | D3DFVF_NORMAL | D3DFVF_DIFFUSE | D3DFVF_TEX1);
         for (byte* m = (byte*)*(int*)((nint)_this + 52); m != null; m = (byte*)*(int*)(m + 8))
         {
             fixed (byte* v = StmMesh_Vertices(m))
@@ -350,7 +350,7 @@ internal unsafe partial class Module1
                 StmMesh_Draw(m, v, 0, *(uint*)(m + 312), 0, *(uint*)(m + 316));
             }
         }
-        IDirect3DDevice9_SetRenderState(ji, D3DRS_FILLMODE, D3DFILL_SOLID);
+        IDirect3DDevice9_SetRenderState(Renderer_Device, D3DRS_FILLMODE, D3DFILL_SOLID);
     }
 
     /// <summary>The mesh's vertices for drawing, 36 bytes each (XYZ NORMAL DIFFUSE TEX1): V_PC, V_N and V_UV, zeros for a missing stream.</summary>
@@ -386,7 +386,7 @@ internal unsafe partial class Module1
         {
             return;
         }
-        IDirect3DDevice9_DrawIndexedPrimitiveUP(ji, D3DPT_TRIANGLELIST, FirstVertex, VertexCount, FaceCount, (byte*)*(int*)(pMesh + 320) + FirstFace * 3 * isz, isz == 2 ? D3DFMT_INDEX16 : D3DFMT_INDEX32, pVertices, 36);
+        IDirect3DDevice9_DrawIndexedPrimitiveUP(Renderer_Device, D3DPT_TRIANGLELIST, FirstVertex, VertexCount, FaceCount, (byte*)*(int*)(pMesh + 320) + FirstFace * 3 * isz, isz == 2 ? D3DFMT_INDEX16 : D3DFMT_INDEX32, pVertices, 36);
     }
 
     /// <summary>The model's mesh No, 0 past the end.</summary>

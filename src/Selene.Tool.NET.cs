@@ -511,12 +511,12 @@ internal unsafe partial class Module1
     }
     internal static IDirect3DDevice9* GetDevice()
     {
-        return ji;
+        return Renderer_Device;
     }
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetDeviceFlag()
     {
-        return id;
+        return Renderer_HasDevice;
     }
     internal static void CameraRotate(int MoveX, int MoveY)
     {
@@ -555,7 +555,7 @@ internal unsafe partial class Module1
     {
         if ((short)(GetKeyState(1) & 128) != 0 && (short)(GetKeyState(2) & 128) == 0)
         {
-            ahs(MoveX, MoveY);
+            CameraPan(MoveX, MoveY);
         }
         else if (IsMiddleOrBothButtonsDown())
         {
@@ -574,7 +574,7 @@ internal unsafe partial class Module1
         }
         else if (IsMiddleOrBothButtonsDown())
         {
-            ahs(MoveX, MoveY);
+            CameraPan(MoveX, MoveY);
         }
         else if (IsRightButtonOnlyDown())
         {
@@ -917,7 +917,7 @@ internal unsafe partial class Module1
             {
                 num = -1;
             }
-            aim((SeleneTool.CCollision*)((nint)ptr + 5768), (float)((double)(*(float*)((nint)_this + 60)) / 100.0), num);
+            CCollision_Render((SeleneTool.CCollision*)((nint)ptr + 5768), (float)((double)(*(float*)((nint)_this + 60)) / 100.0), num);
             ptr = (SeleneTool.SMF.CMesh*)(*(int*)((nint)ptr + 8));
         }
     }
@@ -939,7 +939,7 @@ internal unsafe partial class Module1
                     {
                         pDiffuse = 0xFF00FFFFu;
                     }
-                    aio((SeleneTool.SObbData*)((nint)ptr + 368), pDiffuse, *(float*)((nint)_this + 60));
+                    Obb_Render((SeleneTool.SObbData*)((nint)ptr + 368), pDiffuse, *(float*)((nint)_this + 60));
                 }
                 ptr = (SeleneTool.SMF.CFrame*)(*(int*)((nint)ptr + 8));
             }
@@ -958,7 +958,7 @@ internal unsafe partial class Module1
                 {
                     pDiffuse2 = 0xFFFF00FFu;
                 }
-                aio((SeleneTool.SObbData*)((nint)ptr2 + 5604), pDiffuse2, *(float*)((nint)_this + 60));
+                Obb_Render((SeleneTool.SObbData*)((nint)ptr2 + 5604), pDiffuse2, *(float*)((nint)_this + 60));
                 ptr2 = (SeleneTool.SMF.CMesh*)(*(int*)((nint)ptr2 + 8));
             }
         }
@@ -1497,7 +1497,7 @@ internal unsafe partial class Module1
         SeleneTool.CCollision* ptr = (SeleneTool.CCollision*)(*(int*)((nint)_this + 116));
         while (ptr != null)
         {
-            aim(ptr, (float)((double)(*(float*)((nint)_this + 192)) / 100.0), *(int*)((nint)_this + 208));
+            CCollision_Render(ptr, (float)((double)(*(float*)((nint)_this + 192)) / 100.0), *(int*)((nint)_this + 208));
             ptr = (SeleneTool.CCollision*)(*(int*)((nint)ptr + 8));
         }
     }
@@ -1510,7 +1510,7 @@ internal unsafe partial class Module1
             {
                 if ((nint)ptr != *(int*)((nint)_this + 144))
                 {
-                    aio((SeleneTool.SObbData*)((nint)ptr + 344), 4284506208u, *(float*)((nint)_this + 192));
+                    Obb_Render((SeleneTool.SObbData*)((nint)ptr + 344), 4284506208u, *(float*)((nint)_this + 192));
                 }
                 ptr = (SeleneTool.STM.CMesh*)(*(int*)((nint)ptr + 8));
             }
@@ -1519,7 +1519,7 @@ internal unsafe partial class Module1
             {
                 if ((nint)ptr == *(int*)((nint)_this + 144))
                 {
-                    aio((SeleneTool.SObbData*)((nint)ptr + 344), uint.MaxValue, *(float*)((nint)_this + 192));
+                    Obb_Render((SeleneTool.SObbData*)((nint)ptr + 344), uint.MaxValue, *(float*)((nint)_this + 192));
                 }
                 ptr = (SeleneTool.STM.CMesh*)(*(int*)((nint)ptr + 8));
             }

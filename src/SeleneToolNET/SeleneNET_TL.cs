@@ -14,22 +14,22 @@ namespace SeleneToolNET
     {
         public static bool Initialize(int Handle)
         {
-            return Module1.agg(Handle);
+            return Module1.Renderer_Initialize(Handle);
         }
 
         public static void Uninitialize()
         {
-            Module1.agh();
+            Module1.Renderer_Uninitialize();
         }
 
         public static void Begin(int Handle)
         {
-            Module1.agq(Handle);
+            Module1.Renderer_Begin(Handle);
         }
 
         public static bool Refresh()
         {
-            return Module1.agt();
+            return Module1.Renderer_Refresh();
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace SeleneToolNET
 
             try
             {
-                Module1.agu(Px, Py, Color, (sbyte*)ptr.ToPointer());
+                Module1.Renderer_Print(Px, Py, Color, (sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -51,12 +51,12 @@ namespace SeleneToolNET
 
         public static void DrawGrid()
         {
-            Module1.agv();
+            Module1.Renderer_DrawGrid();
         }
 
         public static void DrawTexture(UInt64 hTex)
         {
-            Module1.agx(hTex);
+            Module1.Renderer_DrawTexture(hTex);
         }
 
         public static void XsiCamera(int MoveX, int MoveY)
@@ -93,7 +93,7 @@ namespace SeleneToolNET
 
             try
             {
-                return (UInt64)Module1.aic((sbyte*)ptr.ToPointer());
+                return (UInt64)Module1.LoadTexture((sbyte*)ptr.ToPointer());
             }
             finally
             {
@@ -107,7 +107,7 @@ namespace SeleneToolNET
         /// </summary>
         public static UInt64 CreateNormal(UInt64 hTex, float fHeight)
         {
-            return (UInt64)Module1.aid(hTex, fHeight);
+            return (UInt64)Module1.CreateNormal(hTex, fHeight);
         }
     }
 
@@ -115,7 +115,7 @@ namespace SeleneToolNET
     {
         public static bool Initialize()
         {
-            return Module1.air();
+            return Module1.Timer_Initialize();
         }
 
         public static void Uninitialize()
@@ -143,7 +143,7 @@ namespace SeleneToolNET
 
         public static UInt32 FrameControl(UInt32 FrameRate)
         {
-            return Module1.aiv(FrameRate);
+            return Module1.Timer_FrameControl(FrameRate);
         }
     }
 
